@@ -9,8 +9,14 @@ namespace FaultComponentWrapper
     {
         unsafe private pfc.IPFCFaultInfo* faultInfo;
         private IFaultList faultList ;
+        public unsafe FaultInfo(pfc.IPFCFaultInfo* faultInfo)
+        {
+            this.faultInfo = faultInfo;
+            this.faultList = new FaultList(faultInfo->GetFaultList());
+            this.faultList.InitialiseFaultList();
+        }
         /// <summary>
-        /// Returns the stored managed list as is, which may be null.
+        /// Returns the managed list built from the native one.
         /// </summary>
         public virtual IFaultList GetFaultList()
         {
@@ -23,6 +29,10 @@ namespace FaultComponentWrapper
         unsafe public virtual  pfc.IPFCFaultInfo* GetPFCFaultInfo()
         {
             return (faultInfo);
+        }
+        public virtual unsafe FCLampStatus GetLampStatus(FCLampType lampType)
+        {
+            return (FCLampStatus)faultInfo->GetLampStatus((int)lampType);
         }
         public void Release()
         {

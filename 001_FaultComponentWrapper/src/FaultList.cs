@@ -17,19 +17,40 @@ namespace FaultComponentWrapper
         #region Constructor
         public unsafe FaultList(pfc.IPFCFaultList  *pfcFaultList)
         {
-            // The native pointer is kept but never read here.
             this.pfcFaultList = pfcFaultList;
-            // A new list always starts empty, so the count begins at zero.
             this.faultList = new List<IFault>();
         }
         #endregion
         #region Methods
         /// <summary>
-        /// The count comes from the managed list, not the native one, so a new instance reports 0.
+        /// The count of the managed list, which InitialiseFaultList fills from the native one.
         /// </summary>
         public virtual int GetFaultCount()
         {
             return (faultList.Count);
+        }
+        public virtual IFault GetFault(int dtcIndex)
+        {
+            return faultList[dtcIndex];
+        }
+        public virtual unsafe IFault AddFault()
+        {
+            IFault fault = new J1939Fault(pfcFaultList->AddFault());
+            faultList.Add(fault);
+            return fault;
+        }
+        public virtual unsafe int RemoveFault(IFault dtc)
+        {
+            faultList.Remove(dtc);
+            return pfcFaultList->RemoveFault(((J1939Fault)dtc).GetPFCFault());
+        }
+        public virtual unsafe void InitialiseFaultList()
+        {
+            faultList.Clear();
+            for (int index = 0; index < pfcFaultList->GetFaultCount(); index++)
+            {
+                faultList.Add(new J1939Fault(pfcFaultList->GetFault(index)));
+            }
         }
         public void Release()
         {

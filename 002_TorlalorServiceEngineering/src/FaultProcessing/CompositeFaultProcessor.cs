@@ -17,7 +17,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         /// Constructor for SAE J1939 and CAN protocol fault processor.
         /// </summary>
         /// <param name="faultProcessorArray">The fault processor array containing SAE J1939 fault processor and CAN fault processor.</param>
-        internal CompositeFaultProcessor(FaultProcessor[] faultProcessorArray)
+        internal CompositeFaultProcessor(params FaultProcessor[] faultProcessorArray)
         {
             // The array is used as given, and every call below is forwarded to each processor in
             // array order.

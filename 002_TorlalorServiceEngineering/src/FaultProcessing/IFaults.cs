@@ -78,7 +78,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
     /// The fault model returns an array of IFault that 
     /// implement proper subclasses for SPN/FMI and PID/SID access.
     /// </summary>
-	public interface IFaults
+	public interface IFaults : System.ICloneable
 	{
         #region J1939/J1587 methods
 

@@ -682,7 +682,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 				// When the 0x20 bit is set, the raw PID byte is kept. Otherwise 256 is added.
 				// Example: PID 0x6E (110) with status 0x05 gives Source 366.
 				fault.Source = (uint)(((data[index + 1] & extendedPidMask) == extendedPidMask) ? data[index] : data[index] + extendedPidIncrementer);
-				fault.SourceType = ((data[index + 1] & diagnosticCodeTypeMask) == diagnosticCodeTypeMask) ? FaultSource.Extended : FaultSource.Normal;
+				fault.SourceType = ((data[index + 1] & diagnosticCodeTypeMask) == diagnosticCodeTypeMask) ? FaultSource.Sid : FaultSource.Pid;
 				// A clear 0x40 bit means active. A set bit means inactive.
 				fault.IsActive = ((data[index + 1] & faultStatusMask) == activeFault);
 				fault.FailureMode = (data[index + 1] & failureModeMask);

@@ -33,6 +33,11 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         /// <summary>
         /// Error - Device is powered on and operational.
         /// </summary>
-        SpeedDetected = 0x05
+        SpeedDetected = 0x05,
+
+        /// <summary>
+        /// Error - The device did not accept the request, for a reason it does not tell.
+        /// </summary>
+        Unknown = 0x06
     };
 }

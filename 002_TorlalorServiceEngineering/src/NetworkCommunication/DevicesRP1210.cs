@@ -4,7 +4,6 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
 
     using System;
     using System.Collections.Generic;
-    using Torlalor.ServiceEngineering.PCL;
 
     #endregion
 

@@ -14,7 +14,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             NetworkException netException = null;
 
             // no error
-            if (ex.ErrorCode == RP1210A.NetworkException.ErrorCodeType.ErrNoErrors)
+            if (ex.ErrorCode == RP1210A.NetworkException.ErrorCodeType.None)
             {
                 netException = null;
             }

@@ -1,4 +1,3 @@
-using Torlalor.ServiceEngineering.NetworkCommunication.RP1210;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FaultFrameworkUI.Datatypes;
 
 namespace Torlalor.ServiceEngineering.NetworkCommunication {
     internal class J1939Filter  {

@@ -3,7 +3,6 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
    using System;
    using System.Collections.Generic;
    using System.Threading;
-   using Torlalor.ServiceEngineering.NetworkCommunication.RP1210;
 
    /// <summary>
    /// This class defines the representation of the J1939 protocol network.

@@ -27,7 +27,16 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         FaultModel_NetworkCommunication_J1939_AsyncReader_PacketDump,
         UnitTests_NetworkCommunication,
         FaultViewer,
-        FaultViewer_LocaleManager
+        FaultViewer_LocaleManager,
+        FaultModel_NetworkCommunication_J1939_Network,
+        FaultModel_Read,
+        FaultProcessor,
+        Debug,
+        Threshold,
+        Error,
+        ERROR_MINOR,
+        FatalError,
+        WARNING
     };
 
     // Logger setting structure

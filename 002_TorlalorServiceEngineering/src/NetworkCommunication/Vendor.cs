@@ -30,10 +30,8 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
 
             this.reader = new IniFileReader( );
 
-            // This is the parent of the system folder, for example C:\Windows\System32 becomes
-            // C:\Windows. The vendor INI is read from there.
-            string pathName =  System.Environment.GetFolderPath( Environment.SpecialFolder.System );
-            pathName        =  Path.GetDirectoryName( pathName );
+            // The vendor INI is read from the Windows directory, where VendorsClass found it.
+            string pathName =  Environment.GetEnvironmentVariable( "windir" );
             pathName        += @"\" + this.INIFileName;
 
             // set name of the implementation

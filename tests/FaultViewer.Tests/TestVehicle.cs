@@ -85,6 +85,8 @@ namespace FaultViewer.Tests
 
         private void WaitReady()
         {
+            // FaultModel raises its events asynchronously, so an update may land after its end.
+            Thread.Sleep(500);
             for (int i = 0; i < 100 && Model.State != FaultModelState.Ready; i++)
             {
                 Thread.Sleep(50);

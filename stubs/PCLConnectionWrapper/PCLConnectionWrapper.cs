@@ -104,6 +104,8 @@ namespace PCLConnectionWrapper
         {
             if (deviceId != Vehicle.AdapterDeviceId)
                 throw new PCLWrapperException(PCLWrapperErrorCodes_t.PCL_DETECT_DEVICE_TIMEOUT);
+            // A scan listens a while for the ECUs' address claims.
+            System.Threading.Thread.Sleep(Math.Min(timeoutMs, 1000));
             List<int> devices = Vehicle.J1939Devices;
             if (devices.Count == 0)
                 throw new PCLWrapperException(PCLWrapperErrorCodes_t.PCL_SCAN_DEVICE_TIMEOUT);

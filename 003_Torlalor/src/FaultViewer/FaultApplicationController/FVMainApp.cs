@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Torlalor.FaultViewer;
 using Xceed.Grid;
-using Xceed.Editors;
 using System.Drawing.Drawing2D ;
 using System.Resources;
 using System.IO;

@@ -567,7 +567,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         RegisterFaultReadingEvents();
 
                         // Read the inactive faults for both J1939 and J1708
-                        faultModel.ReadFaults(NetworkProtocol.None);
+                        faultModel.ReadFaults(NetworkProtocol.All);
                     }
                 }
                 catch (Exception ex)
@@ -910,9 +910,9 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 }
 
                 this.RegisterFaultResetEvents();
-                // NetworkProtocol.None asks for both networks in one call. A false result detaches
+                // NetworkProtocol.All asks for both networks in one call. A false result detaches
                 // the reset handlers straight away.
-                bool hasInactiveFaults = faultModel.ResetInactiveFaults(NetworkProtocol.None);
+                bool hasInactiveFaults = faultModel.ResetInactiveFaults(NetworkProtocol.All);
 
                 if (hasInactiveFaults == true)
                 {
@@ -1033,7 +1033,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     // Both start updates run here on the UI thread, one after the other. The J1708
                     // update therefore finds J1939 as the current progress, and the status bar
                     // shows the combined reading text.
-                    case NetworkProtocol.None:
+                    case NetworkProtocol.All:
                         // 1708 and 1939 are being read
                         SetStatusBarMsg(ProgressUpdate.J1939_Fault_Reading_Started);
                         SetStatusBarMsg(ProgressUpdate.J1708_Fault_Reading_Started);
@@ -1827,7 +1827,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 // While another protocol is still reading, any time already shown is kept, and N/A
                 // is written only if the label is still empty. The text is the label, a space, the
                 // long time, then four spaces of padding.
-                if (faultModel.State != FaultModelState.IsReading)
+                if (faultModel.State != FaultModelState.ReadingFaults)
                 {
                     StatusLabelFaultReadingTime.Visible = faultReadingTime;
                     StatusLabelFaultReadingTime.Text = LocaleManager.GetString(ResourceKey.fvLastRetrievalDataTime);

@@ -192,12 +192,11 @@ namespace Torlalor.FaultViewer.FaultApplicationController
             // get the lamps status.
             foreach (LampType lampType in lamps)
             {
-                // A lamp counts as lit when it is on, flashing slowly or fast, or backlit. Any
+                // A lamp counts as lit when it is on or flashing slowly or fast. Any
                 // other status leaves it out of the report.
                 if (deviceFaults.GetLampStatus(lampType) == LampStatus.On
                     || deviceFaults.GetLampStatus(lampType) == LampStatus.SlowFlash
-                    || deviceFaults.GetLampStatus(lampType) == LampStatus.FastFlash
-                    || deviceFaults.GetLampStatus(lampType) == LampStatus.Backlight)
+                    || deviceFaults.GetLampStatus(lampType) == LampStatus.FastFlash)
                 {
                     lampCount++;
 
@@ -212,19 +211,19 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     this.streamData.Write(tabSeperator);
 
                     // Amber Warning Lamp
-                    if (lampType == LampType.AmberWarning)
+                    if (lampType == LampType.AmberWarningLamp)
                     {
                         this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FvAmberWarningLamp));
                     }
 
                     // Red Stop Lamp
-                    if (lampType == LampType.RedStop)
+                    if (lampType == LampType.RedStopLamp)
                     {
                         this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FvRedStopLamp));
                     }
 
                     // Malfunction Indicator Lamp
-                    if (lampType == LampType.MalfunctionIndicator)
+                    if (lampType == LampType.MalfunctionIndicatorLamp)
                     {
                         this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FvMalfunctionIndicatorLamp));
                     }
@@ -645,7 +644,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     else
                     {
                         // PID information
-                        if (faults[faultCount].SourceType != FaultSource.PID)
+                        if (faults[faultCount].SourceType != FaultSource.Pid)
                         {
                             faultInfo.Append(LocaleManager.GetString(ResourceKey.FvNA));
                             this.MoveNextColumn(faultInfo, ResourceKey.FrPid, LocaleManager.GetString(ResourceKey.FvNA));
@@ -657,7 +656,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         }
 
                         // SID information.
-                        if (faults[faultCount].SourceType != FaultSource.SID)
+                        if (faults[faultCount].SourceType != FaultSource.Sid)
                         {
                             faultInfo.Append(LocaleManager.GetString(ResourceKey.FvNA));
                             this.MoveNextColumn(faultInfo, ResourceKey.FrSid, LocaleManager.GetString(ResourceKey.FvNA));
@@ -718,13 +717,13 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         string sourceDescription = string.Empty;
 
                         // PID description
-                        if (faults[faultCount].SourceType == FaultSource.PID)
+                        if (faults[faultCount].SourceType == FaultSource.Pid)
                         {
                             sourceDescription = LocaleManager.GetPIDDescription(faults[faultCount].Source);
                         }
                         
                         // SID Description
-                        else if (faults[faultCount].SourceType == FaultSource.SID)
+                        else if (faults[faultCount].SourceType == FaultSource.Sid)
                         {
                             // SID descriptions are looked up per device address as well as by
                             // number, unlike PID descriptions.

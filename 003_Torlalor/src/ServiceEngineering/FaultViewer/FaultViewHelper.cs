@@ -718,10 +718,9 @@ namespace Torlalor.ServiceEngineering.FaultViewer
             ///          lampImg[2] is ProtectLamp and lampImg[3] is Stop
 
 			// Check on the status of the Amber Warning Lamp
-            if (lamps[LampType.AmberWarningLamp] == LampStatus.Slow ||
-				lamps[LampType.AmberWarningLamp] == LampStatus.Fast ||
-				lamps[LampType.AmberWarningLamp] == LampStatus.On ||
-				lamps[LampType.AmberWarningLamp] == LampStatus.Flash)
+            if (lamps[LampType.AmberWarningLamp] == LampStatus.SlowFlash ||
+				lamps[LampType.AmberWarningLamp] == LampStatus.FastFlash ||
+				lamps[LampType.AmberWarningLamp] == LampStatus.On)
 			{
 				lampImg[0] = GetImage( "ImageAmberWarningLamp" );
 			}
@@ -731,10 +730,9 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			}
 
 			// Check on the status of the MIL
-            if (lamps[LampType.MalfunctionIndicatorLamp] == LampStatus.Slow ||
-				lamps[LampType.MalfunctionIndicatorLamp] == LampStatus.Fast ||
-				lamps[LampType.MalfunctionIndicatorLamp] == LampStatus.On ||
-				lamps[LampType.MalfunctionIndicatorLamp] == LampStatus.Flash)
+            if (lamps[LampType.MalfunctionIndicatorLamp] == LampStatus.SlowFlash ||
+				lamps[LampType.MalfunctionIndicatorLamp] == LampStatus.FastFlash ||
+				lamps[LampType.MalfunctionIndicatorLamp] == LampStatus.On)
 			{
 				lampImg[1] = GetImage( "ImageMalfunctionIndicatorLamp" );
 			}
@@ -744,10 +742,9 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			}
 
 			// Check on the status of the ProtectLamp
-            if (lamps[LampType.ProtectLamp] == LampStatus.Slow ||
-				lamps[LampType.ProtectLamp] == LampStatus.Fast ||
-				lamps[LampType.ProtectLamp] == LampStatus.On ||
-				lamps[LampType.ProtectLamp] == LampStatus.Flash)
+            if (lamps[LampType.ProtectLamp] == LampStatus.SlowFlash ||
+				lamps[LampType.ProtectLamp] == LampStatus.FastFlash ||
+				lamps[LampType.ProtectLamp] == LampStatus.On)
 			{
 				lampImg[2] = GetImage( "ImageProtectLamp" );
 			}
@@ -757,10 +754,9 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			}
 
 			// Check on the status of the Stop
-            if (lamps[LampType.RedStopLamp] == LampStatus.Slow ||
-				lamps[LampType.RedStopLamp] == LampStatus.Fast ||
-				lamps[LampType.RedStopLamp] == LampStatus.On ||
-				lamps[LampType.RedStopLamp] == LampStatus.Flash)
+            if (lamps[LampType.RedStopLamp] == LampStatus.SlowFlash ||
+				lamps[LampType.RedStopLamp] == LampStatus.FastFlash ||
+				lamps[LampType.RedStopLamp] == LampStatus.On)
 			{
 				lampImg[3] = GetImage( "ImageRedStopLamp" );
 			}
@@ -938,13 +934,13 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			// Any source type other than SPN, PID or SID keeps the unknown-parameter text.
 			switch( fault.SourceType )
 			{
-			case FaultSource.SPN:
+			case FaultSource.Spn:
 				sid = LocaleManager.GetSPNDescription( fault.Source );
 				break;
-			case FaultSource.PID:
+			case FaultSource.Pid:
 				sid = LocaleManager.GetPIDDescription( fault.Source );
 				break;
-			case FaultSource.SID:
+			case FaultSource.Sid:
 				sid = LocaleManager.GetSIDDescription( device.Address, fault.Source );
 				break;
 			}
@@ -997,51 +993,5 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 				}
 			}
 		}
-    }
-
-    /// <summary>
-    /// Data row template that paints the background area of the indent
-    /// levels hidden by the fixed header rows.
-    /// </summary>
-    public class CustomRow : Xceed.Grid.DataRow
-    {
-        protected override void OnPaint(Xceed.Grid.Graphics.PaintEventArgs e)
-        {      
-            int rowBottom = 0;
-            int ecmAddress;
-            int indentWidth = 0;
-
-            Xceed.Grid.Section rowSection = Parent;
-
-            /* This call is needed to make sure the header row template is 
-             * painted before this one. */
-            base.OnPaint(e);
-
-            // Calculate the bottom of the row
-            rowBottom = base.VisibleTop + base.VisibleHeight;
-
-            if (rowSection != null)
-            {
-                // Calculate the width of all the indent levels.These will be 
-                // masked by the fixed header row gradient brush.
-                indentWidth = rowSection.CellHorizontalSpacing + 
-                    (this.Indent * rowSection.Indent);
-            }
-
-            // The gap under the indent area is painted only when the clip region reaches the
-            // indent and the parent is expanded, using twice the section's row spacing as its
-            // height.
-            if ((e.ClipRectangle.Left <= indentWidth) && IsParentExpanded())
-            {
-                // Render the background area that's hidden by the fixed header row area
-                e.Graphics.FillRectangle(
-                    Rect.FromLTRB(
-                        0, 
-                        rowBottom,
-                        indentWidth, 
-                        rowBottom + (rowSection.RowSpacing * 2)), 
-                    rowSection.FixedHeaderRowBackgroundGradientBrush);
-            }
-        }
     }
 }

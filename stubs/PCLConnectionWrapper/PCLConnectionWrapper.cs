@@ -65,10 +65,28 @@ namespace PCLConnectionWrapper
             get { return Get("J1939", "Devices").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => int.Parse(s.Trim())).ToList(); }
         }
 
-        /// <summary>Rewrites one key of one section, keeping every other line.</summary>
+        [DllImport("libc", SetLastError = true)]
+        private static extern int flock(int fd, int operation);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int rename(string oldPath, string newPath);
+
+        /// <summary>
+        /// Rewrites one key of one section, keeping every other line. Writers (this and the RP1210
+        /// adapter stand-in) take vehicle.ini.lock and replace the file whole.
+        /// </summary>
         public static void Set(string section, string key, string value)
         {
-            List<string> lines = File.ReadAllLines(FilePath).ToList();
+            using (FileStream lockFile = new FileStream(FilePath + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            {
+                flock((int)lockFile.SafeFileHandle.DangerousGetHandle(), 2);
+                File.WriteAllLines(FilePath + ".new", Replace(File.ReadAllLines(FilePath).ToList(), section, key, value));
+                rename(FilePath + ".new", FilePath);
+            }
+        }
+
+        private static List<string> Replace(List<string> lines, string section, string key, string value)
+        {
             bool inSection = false;
             for (int i = 0; i < lines.Count; i++)
             {
@@ -78,7 +96,7 @@ namespace PCLConnectionWrapper
                 else if (inSection && line.Contains("=") && string.Equals(line.Substring(0, line.IndexOf('=')).Trim(), key, StringComparison.OrdinalIgnoreCase))
                     lines[i] = key + "=" + value;
             }
-            File.WriteAllLines(FilePath, lines);
+            return lines;
         }
     }
 

@@ -3,11 +3,14 @@
  * they answer PID requests (243 component id, 194 faults, 190 engine speed, 84 road speed, 44 lamps)
  * and the clear request (PID 195, acknowledged by PID 196), and broadcast 84 and 190 every 100 ms,
  * 44 and 194 every second. Received records are a 4-byte big-endian timestamp, the MID, the data. */
+#include <fcntl.h>
 #include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/file.h>
 #include <time.h>
+#include <unistd.h>
 
 #define MAX_CLIENTS 128
 #define MAX_ECUS 32
@@ -63,14 +66,23 @@ static void vehicle_string(const char *section, const char *key, char *value, in
     GetPrivateProfileString(section, key, "", value, size, path);
 }
 
-/* Rewrites key=value in section, keeping every other line of the vehicle file. */
+/* Rewrites key=value in section, keeping every other line of the vehicle file. Writers (this
+ * driver and the PCL stand-in) take vehicle.ini.lock and replace the file whole, so readers never
+ * see half of it. */
 static void vehicle_set(const char *section, const char *key, const char *value)
 {
-    char path[4096], line[4096], current[256] = "";
+    char path[4096], line[4096], current[256] = "", lockPath[4200], newPath[4200];
     vehicle_path(path, sizeof path);
+    snprintf(lockPath, sizeof lockPath, "%s.lock", path);
+    snprintf(newPath, sizeof newPath, "%s.new", path);
+    int lockFile = open(lockPath, O_CREAT | O_RDWR, 0644);
+    flock(lockFile, LOCK_EX);
     FILE *in = fopen(path, "r");
     if (!in)
+    {
+        close(lockFile);
         return;
+    }
     char *text = NULL;
     size_t length = 0;
     FILE *out = open_memstream(&text, &length);
@@ -85,12 +97,14 @@ static void vehicle_set(const char *section, const char *key, const char *value)
     }
     fclose(in);
     fclose(out);
-    if ((out = fopen(path, "w")))
+    if ((out = fopen(newPath, "w")))
     {
         fwrite(text, 1, length, out);
         fclose(out);
+        rename(newPath, path);
     }
     free(text);
+    close(lockFile);
 }
 
 static void load_ecus(struct client *c)

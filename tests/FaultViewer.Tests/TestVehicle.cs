@@ -77,7 +77,7 @@ namespace FaultViewer.Tests
             bool requested = reset(Model);
             if (requested)
             {
-                Assert.True(ended.Wait(TimeSpan.FromSeconds(90)), "the reset did not end");
+                Assert.True(ended.Wait(TimeSpan.FromSeconds(90)), "the reset did not end: " + string.Join(", ", Events.Select(e => e.GetType().Name)));
                 WaitReady();
             }
             return requested;

@@ -18,6 +18,8 @@ namespace FaultViewer.Tests
     {
         public readonly FaultViewerUI Window;
         public readonly List<string> Messages = new List<string>();
+        /// <summary>Where a save dialog saves, when set.</summary>
+        public string SaveAs;
         private readonly Timer closer = new Timer { Interval = 100 };
 
         public ViewerWindow()
@@ -26,10 +28,19 @@ namespace FaultViewer.Tests
             // A message box runs its own loop, in which this timer still ticks and closes it.
             closer.Tick += (s, e) =>
             {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != Window).ToList())
                 {
-                    Messages.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text).Concat(new[] { Text(box) }).Where(t => t.Length > 0)));
-                    box.Close();
+                    List<Control> controls = All(box).ToList();
+                    Button save = controls.OfType<Button>().FirstOrDefault(b => b.Text == "Save");
+                    if (save != null && SaveAs != null)
+                    {
+                        controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".txt")).Text = SaveAs;
+                        save.PerformClick();
+                        continue;
+                    }
+                    Messages.Add(string.Join(" ", controls.Where(c => !(c is Button)).Select(c => c.Text).Concat(new[] { Text(box) }).Where(t => t.Length > 0)));
+                    Button ok = controls.OfType<Button>().FirstOrDefault(b => b.Text == "OK");
+                    if (ok != null) ok.PerformClick(); else box.Close();
                 }
             };
             closer.Start();
@@ -42,9 +53,14 @@ namespace FaultViewer.Tests
             return (T)typeof(FaultViewerUI).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window);
         }
 
-        public void Call(string handler)
+        public void Call(string handler, EventArgs args = null)
         {
-            typeof(FaultViewerUI).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { Window, EventArgs.Empty });
+            typeof(FaultViewerUI).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { Window, args ?? EventArgs.Empty });
+        }
+
+        public string Label(string name)
+        {
+            return Field<ToolStripItem>(name).Text;
         }
 
         public string Status
@@ -69,6 +85,17 @@ namespace FaultViewer.Tests
             return condition();
         }
 
+        private static IEnumerable<Control> All(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        /// <summary>Waits until the window's current read or reset has ended.</summary>
+        public bool Idle()
+        {
+            return Until(() => Field<ToolStripItem>("toolStripBtnRefresh").Enabled && !Field<ToolStripStatusLabel>("StatusLabel_Msg").Text.EndsWith("..."));
+        }
+
         /// <summary>The text a message box draws itself, which Mono keeps in a private field.</summary>
         private static string Text(Form box)
         {
@@ -78,6 +105,7 @@ namespace FaultViewer.Tests
 
         public void Dispose()
         {
+            Idle();
             closer.Dispose();
             Window.Dispose();
         }

@@ -1462,7 +1462,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         // This raises SelectedIndexChanged while useSettingInitialized is still
                         // false, so the adapter list for the saved vendor is filled by the next
                         // line, not by the handler.
-                        ComboVendorList.SelectedIndex = ComboVendorList.FindString(vendorName, 0);
+                        ComboVendorList.SelectedIndex = ComboVendorList.FindStringExact(vendorName);
 
                         PopulateAdapterList();
 

@@ -674,12 +674,12 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     faultInfo.Append(faults[faultCount].OccurrenceCount.ToString(CultureInfo.CurrentCulture));
                     this.MoveNextColumn(faultInfo, ResourceKey.FrCount, faults[faultCount].OccurrenceCount.ToString(CultureInfo.CurrentCulture));
 
-                    // startIndex counts the leading line break as well as the visible columns, so
-                    // it is two characters more than the indent of the description column on
-                    // Windows, where AppendLine writes "\r\n". With column labels of 3, 3 and 5
-                    // characters for SPN, FMI and Count, the visible width is 4 + 7 + 7 + 9 = 27,
-                    // startIndex is 29 and wrapLength is 80 - 29 = 51.
-                    int startIndex = faultInfo.Length;
+                    // startIndex is two characters more than the indent of the description
+                    // column, the length of the leading line break on Windows ("\r\n"), on every
+                    // platform. With column labels of 3, 3 and 5 characters for SPN, FMI and
+                    // Count, the visible width is 4 + 7 + 7 + 9 = 27, startIndex is 29 and
+                    // wrapLength is 80 - 29 = 51.
+                    int startIndex = faultInfo.Length - Environment.NewLine.Length + 2;
 
                     // After appending the Column info faultInfo.Length is engual to the tabCount here, So for the seceond line we will insert the tab with length 
                     // starting from 0 to startIndex(The total length of appended information initially).

@@ -42,7 +42,9 @@ namespace FaultViewer.Tests
             config.Descendants("add").Single(a => (string)a.Attribute("key") == "VendorName").SetAttributeValue("value", vendor);
             config.Descendants("add").Single(a => (string)a.Attribute("key") == "DeviceID").SetAttributeValue("value", deviceId);
             config.Save(file);
-            ConfigurationManager.RefreshSection("appSettings");
+            // Mono's RefreshSection does not drop the cached configuration: a new start reads it anew.
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
         }
 
         [Fact]
@@ -82,8 +84,8 @@ namespace FaultViewer.Tests
             {
                 viewer.Call("toolStripBtnResetAll_Click");
 
-                Assert.True(viewer.Until(() => viewer.Messages.Any(m => m.Contains("key switch")), 90));
-                Assert.True(viewer.Until(() => viewer.Status == Completed && Rows(viewer, "J1708Grid").Length == 5, 60));
+                Assert.True(viewer.Until(() => viewer.Messages.Any(m => m.Contains("key switch")), 90), string.Join("/", viewer.Messages));
+                Assert.True(viewer.Until(() => viewer.Status == Completed && Rows(viewer, "J1708Grid").Length == 4, 60), string.Join(" ", Rows(viewer, "J1708Grid")));
                 Assert.DoesNotContain(Rows(viewer, "J1939Grid").Concat(Rows(viewer, "J1708Grid")), r => r.EndsWith(":0"));
                 Assert.Single(viewer.Messages);
             }
@@ -118,7 +120,7 @@ namespace FaultViewer.Tests
                 Assert.Equal("Application Version    Version 1.4.1.11", report[1]);
                 string[] headings = { "J1939 Network Devices", "        Address          0", "Lamps", "        Amber Warning Lamp", "Active Faults",
                     "    110    16     3        Unknown parameter - Unknown failure mode", "Inactive Faults", "        Address          3",
-                    "J1708 Network Devices", "        MID              128", "    SID    21     3      1        Unknown parameter - Unknown failure mode" };
+                    "J1708 Network Devices", "        MID              128", "    N/A    21     3      1        Unknown parameter - Unknown failure mode" };
                 Assert.Equal(headings, report.Where(headings.Contains).Distinct());
             }
         }

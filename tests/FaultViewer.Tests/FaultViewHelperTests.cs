@@ -32,11 +32,13 @@ namespace FaultViewer.Tests
                 new Dictionary<LampType, LampStatus> { { LampType.AmberWarningLamp, LampStatus.On } }));
         }
 
-        private static ClickableGrid FilledGrid(out FaultViewHelper helper, ResetEvent onReset = null)
+        private readonly ToolTip toolTip = new ToolTip();
+
+        private ClickableGrid FilledGrid(out FaultViewHelper helper, ResetEvent onReset = null)
         {
             LocaleManager.GetInstance("en-US");
             ClickableGrid grid = new ClickableGrid { ClientSize = new Size(1000, 600) };
-            helper = new FaultViewHelper(grid, new ToolTip(), NetworkProtocol.J1939);
+            helper = new FaultViewHelper(grid, toolTip, NetworkProtocol.J1939);
             helper.ResetClick += onReset;
             helper.model_FaultUpdateEventHandler(null, Update(3, new Fault(177, FaultSource.Spn, 0, 2, false)));
             helper.model_FaultUpdateEventHandler(null, Update(0, new Fault(190, FaultSource.Spn, 2, 5, false), new Fault(110, FaultSource.Spn, 16, 3, true), new Fault(100, FaultSource.Spn, 1, 1, true)));
@@ -71,6 +73,7 @@ namespace FaultViewer.Tests
             int y = grid.DataRows.TakeWhile(r => !r.Cells["Address"].Value.Equals(3u)).Sum(r => r.Height) + 10;
             grid.Click(new Point(x, y));
             Assert.Equal(new uint[] { 3 }, clicked);
+            Assert.Equal("Reset the inactive faults of this device", toolTip.GetToolTip(grid));
         }
     }
 }

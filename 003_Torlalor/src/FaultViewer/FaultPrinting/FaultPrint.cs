@@ -37,12 +37,15 @@ namespace Torlalor.FaultViewer.FaultPrinting
 
         private void PrintPage(object sender, PrintPageEventArgs e)
         {
-            float lineHeight = font.GetHeight(e.Graphics);
-            float top = e.MarginBounds.Top;
+            // The page bounds are in hundredths of an inch, as the print graphics draws on Windows;
+            // Mono's print graphics draws in points whatever its PageUnit says.
+            float scale = Type.GetType("Mono.Runtime") != null ? 0.72F : 1F;
+            float left = e.MarginBounds.Left * scale, top = e.MarginBounds.Top * scale;
+            float bottom = e.MarginBounds.Bottom * scale, lineHeight = font.GetHeight(e.Graphics);
             string line = null;
-            while (top + lineHeight <= e.MarginBounds.Bottom && (line = reader.ReadLine()) != null)
+            while (top + lineHeight <= bottom && (line = reader.ReadLine()) != null)
             {
-                e.Graphics.DrawString(line, font, Brushes.Black, e.MarginBounds.Left, top);
+                e.Graphics.DrawString(line, font, Brushes.Black, left, top);
                 top += lineHeight;
             }
             e.HasMorePages = line != null && reader.Peek() != -1;

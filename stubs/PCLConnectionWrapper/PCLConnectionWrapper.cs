@@ -66,6 +66,12 @@ namespace PCLConnectionWrapper
         }
 
         [DllImport("libc", SetLastError = true)]
+        private static extern int open(string path, int flags, int mode);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int close(int fd);
+
+        [DllImport("libc", SetLastError = true)]
         private static extern int flock(int fd, int operation);
 
         [DllImport("libc", SetLastError = true)]
@@ -77,11 +83,17 @@ namespace PCLConnectionWrapper
         /// </summary>
         public static void Set(string section, string key, string value)
         {
-            using (FileStream lockFile = new FileStream(FilePath + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            // Linux's O_CREAT | O_RDWR, and LOCK_EX; closing the descriptor releases the lock.
+            int lockFile = open(FilePath + ".lock", 0x42, Convert.ToInt32("644", 8));
+            try
             {
-                flock((int)lockFile.SafeFileHandle.DangerousGetHandle(), 2);
+                flock(lockFile, 2);
                 File.WriteAllLines(FilePath + ".new", Replace(File.ReadAllLines(FilePath).ToList(), section, key, value));
                 rename(FilePath + ".new", FilePath);
+            }
+            finally
+            {
+                close(lockFile);
             }
         }
 

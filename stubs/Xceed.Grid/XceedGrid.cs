@@ -412,7 +412,7 @@ namespace Xceed.Grid
         public void EndInit() { }
 
         /// <summary>Each visible cell with its rectangle, row by row from the top.</summary>
-        private IEnumerable<KeyValuePair<Cell, Rectangle>> Layout(Action<DataRow, Rectangle> eachRow = null)
+        private IEnumerable<KeyValuePair<Cell, Rectangle>> LayoutCells(Action<DataRow, Rectangle> eachRow = null)
         {
             int top = 0;
             foreach (DataRow row in dataRows)
@@ -436,7 +436,7 @@ namespace Xceed.Grid
         protected override void OnPaint(PaintEventArgs e)
         {
             e.Graphics.Clear(BackColor);
-            foreach (KeyValuePair<Cell, Rectangle> cell in Layout((row, content) =>
+            foreach (KeyValuePair<Cell, Rectangle> cell in LayoutCells((row, content) =>
             {
                 e.Graphics.SetClip(new Rectangle(0, content.Top - row.Borders.Top, ClientSize.Width, row.Height));
                 row.DoPaintBorders(new GridPaintEventArgs(e.Graphics, content, content));
@@ -458,7 +458,7 @@ namespace Xceed.Grid
 
         private Cell CellAt(Point point)
         {
-            return Layout().Where(c => c.Value.Contains(point)).Select(c => c.Key).FirstOrDefault();
+            return LayoutCells().Where(c => c.Value.Contains(point)).Select(c => c.Key).FirstOrDefault();
         }
 
         protected override void OnMouseMove(MouseEventArgs e)

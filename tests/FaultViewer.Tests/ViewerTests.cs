@@ -126,14 +126,14 @@ namespace FaultViewer.Tests
         }
 
         [Fact]
-        public void PrintWithoutAPrinterEndsInTheErrorMessage()
+        public void PrintPrintsOrWithoutAPrinterEndsInTheErrorMessage()
         {
             TestVehicle.Install();
             using (ViewerWindow viewer = Started())
             {
                 viewer.Call("toolStripBtnPrint_Click");
 
-                Assert.Contains("An unknown error occurred.", viewer.Messages);
+                Assert.Equal(System.Drawing.Printing.PrinterSettings.InstalledPrinters.Count == 0, viewer.Messages.Contains("An unknown error occurred."));
             }
         }
 

@@ -469,7 +469,12 @@ namespace Xceed.Grid
             {
                 if (hovered != null) hovered.Leave();
                 hovered = cell;
-                if (hovered != null) hovered.Enter();
+                if (hovered != null)
+                {
+                    hovered.Enter();
+                    // Each cell is entered as the control anew, so a tooltip its handler set shows.
+                    base.OnMouseEnter(EventArgs.Empty);
+                }
             }
         }
 

@@ -150,15 +150,44 @@ namespace FaultViewer.Tests
         }
 
         [Fact]
-        public void HelpAndTrainingWithoutTheirDocumentsSayTheyWereNotFound()
+        public void HelpAndTrainingOpenTheirDocumentsThroughTheOpenerOrSayTheyWereNotFound()
         {
-            TestVehicle.Install();
-            using (ViewerWindow viewer = Started())
+            string folder = TestVehicle.Install();
+            string directory = Environment.CurrentDirectory, path = Environment.GetEnvironmentVariable("PATH");
+            // An opener that logs the document it is given and stays open, as a viewer would.
+            string opener = Path.Combine(folder, "xdg-open"), log = opener + ".log";
+            File.WriteAllText(opener, "#!/bin/sh\necho \"$1\" >> \"$0.log\"\nexec sleep 5 </dev/null >/dev/null 2>&1\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + opener).WaitForExit();
+            Directory.CreateDirectory(Path.Combine(folder, "bin"));
+            try
             {
-                viewer.Call("toolStripBtnHelp_Click");
-                viewer.Call("toolStripBtnTraining_Click");
+                Environment.CurrentDirectory = Path.Combine(folder, "bin");
+                Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+                using (ViewerWindow viewer = Started())
+                {
+                    viewer.Call("toolStripBtnHelp_Click");
+                    viewer.Call("toolStripBtnTraining_Click");
+                    string help = Path.Combine(folder, "Help", "FaultViewer.chm"), training = Path.Combine(folder, "Training", "INSITE Fault Viewer Training.pps");
+                    Directory.CreateDirectory(Path.GetDirectoryName(help));
+                    Directory.CreateDirectory(Path.GetDirectoryName(training));
+                    File.WriteAllText(help, "");
+                    File.WriteAllText(training, "");
+                    // The second click of each finds its document already open.
+                    for (int click = 0; click < 2; click++)
+                    {
+                        viewer.Call("toolStripBtnHelp_Click");
+                        viewer.Call("toolStripBtnTraining_Click");
+                    }
 
-                Assert.Equal(new[] { "The help document was not found.", "The training document was not found." }, viewer.Messages);
+                    Assert.True(viewer.Until(() => File.Exists(log) && File.ReadAllLines(log).Length == 2));
+                    Assert.Equal(new[] { help, training }, File.ReadAllLines(log));
+                    Assert.Equal(new[] { "The help document was not found.", "The training document was not found." }, viewer.Messages);
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = directory;
+                Environment.SetEnvironmentVariable("PATH", path);
             }
         }
 

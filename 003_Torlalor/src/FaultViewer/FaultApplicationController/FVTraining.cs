@@ -51,6 +51,13 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 				if (trainingOpened == false)
 				{
 					trainingStartInfo.FileName = fvTrainingFile;
+					// Mono's shell execute runs a document as a program and never reaches the desktop's
+					// opener, so there the opener is started with the document.
+					if (Environment.OSVersion.Platform == PlatformID.Unix)
+					{
+						trainingStartInfo.FileName = "xdg-open";
+						trainingStartInfo.Arguments = "\"" + fvTrainingFileInfo.FullName + "\"";
+					}
 					trainingProcess.StartInfo = trainingStartInfo;
 
 					// Exited only fires when EnableRaisingEvents is set. Without it the flag would

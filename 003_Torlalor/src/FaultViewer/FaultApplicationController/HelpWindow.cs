@@ -51,6 +51,13 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 				if (helpOpened == false)
 				{
 					helpStartInfo.FileName = fvHelpFile;
+					// Mono's shell execute runs a document as a program and never reaches the desktop's
+					// opener, so there the opener is started with the document.
+					if (Environment.OSVersion.Platform == PlatformID.Unix)
+					{
+						helpStartInfo.FileName = "xdg-open";
+						helpStartInfo.Arguments = "\"" + fvHelpFileInfo.FullName + "\"";
+					}
 					helpProcess.StartInfo = helpStartInfo;
 
 					// Required for Exited to fire, which is the only place helpOpened goes back to

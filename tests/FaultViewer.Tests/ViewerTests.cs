@@ -180,7 +180,8 @@ namespace FaultViewer.Tests
                     }
 
                     Assert.True(viewer.Until(() => File.Exists(log) && File.ReadAllLines(log).Length == 2));
-                    Assert.Equal(new[] { help, training }, File.ReadAllLines(log));
+                    // Both openers run at once, so either may log first.
+                    Assert.Equal(new[] { help, training }, File.ReadAllLines(log).OrderBy(line => line, StringComparer.Ordinal));
                     Assert.Equal(new[] { "The help document was not found.", "The training document was not found." }, viewer.Messages);
                 }
             }

@@ -1,5 +1,5 @@
 // STAND-IN: replaces the maker's native PCL (J1939 connection) and PFC (fault component) libraries,
-// which are not available here. The J1939 ECUs come from %windir%\vehicle.ini (see DESIGN.md);
+// which are not available here. The J1939 ECUs come from %windir%\vehicle.ini (see the README);
 // the "native" objects are unmanaged structs reached through pointers, as the wrappers expect.
 using System;
 using System.Collections.Generic;

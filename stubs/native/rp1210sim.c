@@ -1,5 +1,5 @@
 /* STAND-IN for an RP1210 adapter and the vehicle's J1708 ECUs (vendor driver RP1210SIM.dll, built as
- * libRP1210SIM.so; see DESIGN.md). The ECUs come from %windir%\vehicle.ini, read at each connect:
+ * libRP1210SIM.so; see the README). The ECUs come from %windir%\vehicle.ini, read at each connect:
  * they answer PID requests (243 component id, 194 faults, 190 engine speed, 84 road speed, 44 lamps)
  * and the clear request (PID 195, acknowledged by PID 196), and broadcast 84 and 190 every 100 ms,
  * 44 and 194 every second. Received records are a 4-byte big-endian timestamp, the MID, the data. */

@@ -55,6 +55,11 @@ namespace FaultViewer.Tests
             {
                 Assert.Equal(new[] { "0:0:2", "0:100:1", "0:110:1", "0:190:0", "3:0:2", "3:177:0" }, Rows(viewer, "J1939Grid"));
                 Assert.Equal(new[] { "128:0:2", "128:21:1", "128:110:1", "128:100:0", "130:0:2", "130:300:0" }, Rows(viewer, "J1708Grid"));
+                Func<string, int, string> text = (grid, row) => viewer.Grid(grid).DataRows[row].Cells["Text"].Value + "";
+                Assert.StartsWith("0: Engine #1, TORLA, ENGINE, E1234\n", text("J1939Grid", 0));
+                Assert.Equal("110:Engine Coolant Temperature\n16:Data valid but above normal operating range - moderately severe level", text("J1939Grid", 2));
+                Assert.StartsWith("128: Engine #1, TORLA, ENGINE, E1234\n", text("J1708Grid", 0));
+                Assert.Equal("21:Engine Position Sensor\n3:Voltage above normal or shorted high", text("J1708Grid", 1));
                 Assert.Equal("Simulated adapter, USB , 3.2 , 2.1", viewer.Label("StatusLabel_AdapterInfo").Replace("Simulated adapter , ", "Simulated adapter, USB , "));
                 Assert.StartsWith("Last read: ", viewer.Label("StatusLabelFaultReadingTime"));
                 Assert.DoesNotContain("N/A", viewer.Label("StatusLabelFaultReadingTime"));
@@ -102,7 +107,7 @@ namespace FaultViewer.Tests
 
                 Assert.True(viewer.Until(() => viewer.Messages.Count > 0, 90));
                 Assert.True(viewer.Idle());
-                Assert.Equal(new[] { "These J1708 devices refused the reset because the engine or vehicle is moving:\nUnknown device (128)" }, viewer.Messages.Select(m => m.Trim()));
+                Assert.Equal(new[] { "These J1708 devices refused the reset because the engine or vehicle is moving:\nEngine #1 (128)" }, viewer.Messages.Select(m => m.Trim()));
                 Assert.Contains("128:100:0", Rows(viewer, "J1708Grid"));
             }
         }
@@ -116,11 +121,12 @@ namespace FaultViewer.Tests
                 viewer.SaveAs = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
                 viewer.Call("toolStripBtnSave_Click");
 
-                string[] report = File.ReadAllLines(viewer.SaveAs);
+                string[] report = File.ReadAllLines(viewer.SaveAs).Select(line => line.TrimEnd()).ToArray();
                 Assert.Equal("Application Version    Version 1.4.1.11", report[1]);
-                string[] headings = { "J1939 Network Devices", "        Address          0", "Lamps", "        Amber Warning Lamp", "Active Faults",
-                    "    110    16     3        Unknown parameter - Unknown failure mode", "Inactive Faults", "        Address          3",
-                    "J1708 Network Devices", "        MID              128", "    N/A    21     3      1        Unknown parameter - Unknown failure mode" };
+                string[] headings = { "J1939 Network Devices", "        Address          0", "        Device Name      Engine #1", "Lamps", "        Amber Warning Lamp", "Active Faults",
+                    "    110    16     3        Engine Coolant Temperature - Data valid but above", "                           normal operating range - moderately severe level",
+                    "Inactive Faults", "        Address          3", "J1708 Network Devices", "        MID              128",
+                    "    N/A    21     3      1        Engine Position Sensor - Voltage above" };
                 Assert.Equal(headings, report.Where(headings.Contains).Distinct());
             }
         }

@@ -1,7 +1,8 @@
 // STAND-IN for Xceed's grid for Windows Forms (assembly Xceed.Grid), a commercial library that no
 // registry serves. A small working grid with only the types and members FaultViewer calls: it keeps
 // data rows sorted by the columns' sort directions, draws the visible columns' cells and the rows'
-// borders, and routes the mouse to the cell under it. Written from FaultViewer's calls.
+// borders, scrolls the rows that do not fit, and routes the mouse to the cell under it. Written
+// from FaultViewer's calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -385,6 +386,7 @@ namespace Xceed.Grid
     {
         private readonly DataRowList dataRows;
         private readonly ColumnList columns;
+        private readonly VScrollBar scrollBar = new VScrollBar { Dock = DockStyle.Right, Visible = false, SmallChange = 20 };
         private Cell hovered, pressed;
 
         public GridControl()
@@ -396,6 +398,14 @@ namespace Xceed.Grid
             DataRowTemplate = new DataRow();
             BackColor = SystemColors.Window;
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
+            scrollBar.ValueChanged += delegate
+            {
+                Invalidate();
+                // The rows moved under a still pointer.
+                Point pointer = PointToClient(MousePosition);
+                if (ClientRectangle.Contains(pointer)) Hover(pointer);
+            };
+            Controls.Add(scrollBar);
         }
 
         public bool AllowCellNavigation { get; set; }
@@ -414,11 +424,12 @@ namespace Xceed.Grid
         /// <summary>Each visible cell with its rectangle, row by row from the top.</summary>
         private IEnumerable<KeyValuePair<Cell, Rectangle>> LayoutCells(Action<DataRow, Rectangle> eachRow = null)
         {
-            int top = 0;
+            int top = -scrollBar.Value;
+            int width = ClientSize.Width - (scrollBar.Visible ? scrollBar.Width : 0);
             foreach (DataRow row in dataRows)
             {
                 Borders borders = row.Borders;
-                Rectangle content = new Rectangle(borders.Left, top + borders.Top, ClientSize.Width - borders.Left - borders.Right, row.Height - borders.Top - borders.Bottom);
+                Rectangle content = new Rectangle(borders.Left, top + borders.Top, width - borders.Left - borders.Right, row.Height - borders.Top - borders.Bottom);
                 int left = content.Left;
                 foreach (Cell cell in row.Cells.Where(c => c.ParentColumn.Visible))
                 {
@@ -433,8 +444,30 @@ namespace Xceed.Grid
             }
         }
 
+        /// <summary>Shows the scrollbar while the data rows are taller than the client area, over their whole height.</summary>
+        private void UpdateScrollBar()
+        {
+            int height = dataRows.Sum(r => r.Height);
+            int page = Math.Max(ClientSize.Height, 1);
+            scrollBar.Visible = height > page;
+            scrollBar.Maximum = Math.Max(height - 1, 0);
+            scrollBar.LargeChange = page;
+            scrollBar.Value = Math.Min(scrollBar.Value, Math.Max(height - page, 0));
+        }
+
+        protected override void OnMouseWheel(MouseEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            if (scrollBar.Visible)
+            {
+                int value = scrollBar.Value - e.Delta / 120 * 3 * scrollBar.SmallChange;
+                scrollBar.Value = Math.Max(0, Math.Min(value, scrollBar.Maximum + 1 - scrollBar.LargeChange));
+            }
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
+            UpdateScrollBar();
             e.Graphics.Clear(BackColor);
             foreach (KeyValuePair<Cell, Rectangle> cell in LayoutCells((row, content) =>
             {
@@ -464,7 +497,12 @@ namespace Xceed.Grid
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            Cell cell = CellAt(e.Location);
+            Hover(e.Location);
+        }
+
+        private void Hover(Point location)
+        {
+            Cell cell = CellAt(location);
             if (cell != hovered)
             {
                 if (hovered != null) hovered.Leave();

@@ -452,17 +452,19 @@ namespace Xceed.Grid
             scrollBar.Visible = height > page;
             scrollBar.Maximum = Math.Max(height - 1, 0);
             scrollBar.LargeChange = page;
-            scrollBar.Value = Math.Min(scrollBar.Value, Math.Max(height - page, 0));
+            ScrollTo(scrollBar.Value);
+        }
+
+        /// <summary>Moves the rows to the offset, kept between the first row and the last page.</summary>
+        private void ScrollTo(int value)
+        {
+            scrollBar.Value = Math.Max(0, Math.Min(value, scrollBar.Maximum + 1 - scrollBar.LargeChange));
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             base.OnMouseWheel(e);
-            if (scrollBar.Visible)
-            {
-                int value = scrollBar.Value - e.Delta / 120 * 3 * scrollBar.SmallChange;
-                scrollBar.Value = Math.Max(0, Math.Min(value, scrollBar.Maximum + 1 - scrollBar.LargeChange));
-            }
+            ScrollTo(scrollBar.Value - e.Delta / 120 * 3 * scrollBar.SmallChange);
         }
 
         protected override void OnPaint(PaintEventArgs e)

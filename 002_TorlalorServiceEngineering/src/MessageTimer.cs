@@ -33,9 +33,12 @@ class MessageTimer : IDisposable
         Utils.Log(LogCategory.Debug, "[Begin] - MessageTimer timedout, Thread ID = {0}",
                       Thread.CurrentThread.ManagedThreadId.ToString());
         // Runs on a thread-pool thread. The timer is released and marked disposed before the event
-        // is raised, so a later Dispose skips the nulled timer.
-        this.timeoutMonitor.Dispose();
-        this.timeoutMonitor = null;
+        // is raised; whichever of this and Dispose takes the timer first disposes it.
+        Timer monitor = Interlocked.Exchange(ref this.timeoutMonitor, null);
+        if (monitor != null)
+        {
+            monitor.Dispose();
+        }
         this.isDisposed = true; 
         MessageTimeout(this, new MessageTimeoutEventArgs(this.deviceAddress, this.requestID));
         Utils.Log(LogCategory.Debug, "[End] - MessageTimer timedout, Thread ID = {0}",
@@ -53,7 +56,11 @@ class MessageTimer : IDisposable
         if (!isDisposed)
         {
             // This object and its subobject will need to be disposed of...
-            timeoutMonitor.Dispose();
+            Timer monitor = Interlocked.Exchange(ref this.timeoutMonitor, null);
+            if (monitor != null)
+            {
+                monitor.Dispose();
+            }
         }
 
         isDisposed = true;        

@@ -69,6 +69,7 @@ namespace FaultViewer.Tests
             Func<DataRow, ButtonInfo> button = r => (ButtonInfo)r.Cells["ResetButton"].Value;
             Assert.Equal(new uint[] { 0, 3 }, grid.DataRows.Where(r => button(r).Visible && button(r).Enable).Select(r => button(r).Address));
             Assert.False(button(grid.DataRows.Last()).Enable);
+            Assert.All(grid.DataRows.Where(r => !button(r).Visible), r => Assert.False(button(r).Enable));
             int x = grid.Columns.Where(c => c.Visible && c.Index < grid.Columns["ResetButton"].Index).Sum(c => c.Width) + grid.Columns["ResetButton"].Width / 2;
             int y = grid.DataRows.TakeWhile(r => !r.Cells["Address"].Value.Equals(3u)).Sum(r => r.Height) + 10;
             grid.Click(new Point(x, y));

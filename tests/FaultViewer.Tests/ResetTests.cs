@@ -37,6 +37,8 @@ namespace FaultViewer.Tests
             Assert.True(run.Reset(m => m.ResetInactiveFaults(NetworkProtocol.J1708, 130), 1));
 
             Assert.Equal("J1708:130:ok", Updates(run));
+            // The same model reads the device anew, without the faults it held before.
+            Assert.Equal(new[] { "128:Sid21/3/1A Pid110/0/2A Pid100/1/4I", "130:" }, run.Read().Describe(NetworkProtocol.J1708));
             ModelRun next = new ModelRun(TestVehicle.Adapter()).Read();
             Assert.Equal(new[] { "128:Sid21/3/1A Pid110/0/2A Pid100/1/4I", "130:" }, next.Describe(NetworkProtocol.J1708));
             Assert.Equal(new[] { "0:Spn100/1/1A Spn110/16/3A Spn190/2/5I", "3:Spn177/0/2I" }, next.Describe(NetworkProtocol.J1939));

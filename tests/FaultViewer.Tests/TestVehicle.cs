@@ -62,10 +62,10 @@ namespace FaultViewer.Tests
             ended.Signal();
         }
 
-        public ModelRun Read()
+        public ModelRun Read(NetworkProtocol protocol = NetworkProtocol.All)
         {
-            ended.Reset(2);
-            Model.ReadFaults(NetworkProtocol.All);
+            ended.Reset(protocol == NetworkProtocol.All ? 2 : 1);
+            Model.ReadFaults(protocol);
             Assert.True(ended.Wait(TimeSpan.FromSeconds(60)), "the read did not end");
             WaitReady();
             return this;

@@ -43,5 +43,18 @@ namespace FaultViewer.Tests
             Assert.Equal(new[] { NetworkProtocol.J1708, NetworkProtocol.J1939 }, devices[0].SupportedProtocols);
             Assert.Equal(new[] { NetworkProtocol.J1708 }, devices[1].SupportedProtocols);
         }
+
+        [Fact]
+        public void ReadsDeviceListsWithSpacesAfterTheCommas()
+        {
+            string windir = TestVehicle.Install();
+            string ini = Path.Combine(windir, "RP1210SIM.ini");
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Devices=1,2", "Devices=1, 2"));
+
+            IVendorDevice[] devices = new VendorsClass().Vendors.Single().Devices;
+
+            Assert.Equal(new uint[] { 1, 2 }, devices.Select(d => d.DeviceID));
+            Assert.All(devices, d => Assert.Equal(new[] { NetworkProtocol.J1708, NetworkProtocol.J1939 }, d.SupportedProtocols));
+        }
     }
 }

@@ -113,6 +113,27 @@ namespace FaultViewer.Tests
         }
 
         [Fact]
+        public void AResetWithNothingToResetGivesTheWindowBack()
+        {
+            TestVehicle.Install();
+            foreach (string device in new[] { "J1939 0", "J1939 3", "J1708 128", "J1708 130" })
+            {
+                TestVehicle.Set(device, "Inactive", "");
+            }
+            using (ViewerWindow viewer = Started())
+            {
+                viewer.Call("toolStripBtnResetAll_Click");
+                Assert.True(viewer.Idle());
+                viewer.Call("J1939View_ResetClick", new ResetEventArgs(3));
+                Assert.True(viewer.Idle());
+
+                viewer.Call("toolStripBtnRefresh_Click");
+                Assert.True(viewer.Until(() => viewer.Status != Completed) && viewer.Until(() => viewer.Status == Completed));
+                Assert.Empty(viewer.Messages);
+            }
+        }
+
+        [Fact]
         public void SaveWritesTheReportWithBothNetworksSections()
         {
             TestVehicle.Install();

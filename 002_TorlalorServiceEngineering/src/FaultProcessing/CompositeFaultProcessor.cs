@@ -29,6 +29,8 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         /// </summary>
         public override void ReadFaults()
         {
+            // The J1939 read waits at this gate until the J1708 read has opened its network.
+            FaultProcessor.faultReadingEvent.Reset();
             // scan through all available fault processors to read faults
             foreach (FaultProcessor faultProcessor in faultProcessorArray)
             {

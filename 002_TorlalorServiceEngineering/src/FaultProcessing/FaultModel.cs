@@ -275,10 +275,8 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             {
                 faultUpdateEvent += value;
 
-                // Each added client handler subscribes OnFaultUpdate once more to every
-                // single-network processor. Two clients therefore cause each processor notice to
-                // be forwarded twice, and every client receives it twice. The remove accessor
-                // undoes one such subscription per call.
+                // OnFaultUpdate is subscribed to every single-network processor once, however many
+                // clients are added; the remove accessor drops it with the last client.
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
@@ -287,6 +285,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                     // more.
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].FaultUpdateEvent -= OnFaultUpdate;
                         faultProcessorMap[protocol].FaultUpdateEvent += OnFaultUpdate;
                     }
                 }
@@ -299,7 +298,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && faultUpdateEvent == null)
                     {
                         faultProcessorMap[protocol].FaultUpdateEvent -= OnFaultUpdate;
                     }
@@ -322,6 +321,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].FaultReadingCompleteEvent -= OnFaultReadingComplete;
                         faultProcessorMap[protocol].FaultReadingCompleteEvent += OnFaultReadingComplete;
                     }
                 }
@@ -334,7 +334,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && faultReadingCompleteEvent == null)
                     {
                         faultProcessorMap[protocol].FaultReadingCompleteEvent -= OnFaultReadingComplete;
                     }
@@ -353,6 +353,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].FaultReadingStartedEvent -= OnFaultReadingStarted;
                         faultProcessorMap[protocol].FaultReadingStartedEvent += OnFaultReadingStarted;
                     }
                 }
@@ -365,7 +366,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && faultReadingStartedEvent == null)
                     {
                         faultProcessorMap[protocol].FaultReadingStartedEvent -= OnFaultReadingStarted;
                     }
@@ -388,6 +389,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].FaultResetUpdateEvent -= OnFaultResetUpdate;
                         faultProcessorMap[protocol].FaultResetUpdateEvent += OnFaultResetUpdate;
                     }
                 }
@@ -400,7 +402,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && faultResetUpdateEvent == null)
                     {
                         faultProcessorMap[protocol].FaultResetUpdateEvent -= OnFaultResetUpdate;
                     }
@@ -423,6 +425,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].FaultResetCompleteEvent -= OnFaultResetComplete;
                         faultProcessorMap[protocol].FaultResetCompleteEvent += OnFaultResetComplete;
                     }
                 }
@@ -435,7 +438,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && faultResetCompleteEvent == null)
                     {
                         faultProcessorMap[protocol].FaultResetCompleteEvent -= OnFaultResetComplete;
                     }
@@ -458,6 +461,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].DeviceDetectionStartedEvent -= OnDeviceDetectionStarted;
                         faultProcessorMap[protocol].DeviceDetectionStartedEvent += OnDeviceDetectionStarted;
                     }
                 }
@@ -470,7 +474,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && deviceDetectionStartedEvent == null)
                     {
                         faultProcessorMap[protocol].DeviceDetectionStartedEvent -= OnDeviceDetectionStarted;
                     }
@@ -493,6 +497,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].DeviceDetectionEndEvent -= OnDeviceDetectionEnd;
                         faultProcessorMap[protocol].DeviceDetectionEndEvent += OnDeviceDetectionEnd;
                     }
                 }
@@ -505,7 +510,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && deviceDetectionEndEvent == null)
                     {
                         faultProcessorMap[protocol].DeviceDetectionEndEvent -= OnDeviceDetectionEnd;
                     }
@@ -528,6 +533,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     if (protocol != NetworkProtocol.All)
                     {
+                        faultProcessorMap[protocol].ErrorEvent -= OnError;
                         faultProcessorMap[protocol].ErrorEvent += OnError;
                     }
                 }
@@ -540,7 +546,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 Array protocols = Enum.GetValues(typeof(NetworkProtocol));
                 foreach (NetworkProtocol protocol in protocols)
                 {
-                    if (protocol != NetworkProtocol.All)
+                    if (protocol != NetworkProtocol.All && errorEvent == null)
                     {
                         faultProcessorMap[protocol].ErrorEvent -= OnError;
                     }
@@ -564,7 +570,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             if (faultUpdateEvent != null)
 			{
                 // Raise the event
-				faultUpdateEvent.BeginInvoke(this, ea, null, null);
+				foreach (EventHandler<FaultUpdateEventArgs> handler in faultUpdateEvent.GetInvocationList())
+				{
+					handler.BeginInvoke(this, ea, null, null);
+				}
 			}
 			else
 			{
@@ -588,7 +597,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 				// before the clients are notified.
 				lastRetrievalDateTime = DateTime.Now;
                 // Raise the event
-				faultReadingCompleteEvent.BeginInvoke(this, ea, null, null);
+				foreach (EventHandler<FaultReadEventArgs> handler in faultReadingCompleteEvent.GetInvocationList())
+				{
+					handler.BeginInvoke(this, ea, null, null);
+				}
 			}
 			else
 			{
@@ -605,7 +617,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             if (faultReadingStartedEvent != null)
             {
                 // Raise the event
-                faultReadingStartedEvent.BeginInvoke(this, ea, null, null);
+                foreach (EventHandler<FaultReadEventArgs> handler in faultReadingStartedEvent.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, ea, null, null);
+                }
             }
             else
             {
@@ -624,7 +639,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             if (faultResetUpdateEvent != null)
 			{
                 // Raise the event
-				faultResetUpdateEvent.BeginInvoke(this, ea, null, null);
+				foreach (EventHandler<FaultResetUpdateEventArgs> handler in faultResetUpdateEvent.GetInvocationList())
+				{
+					handler.BeginInvoke(this, ea, null, null);
+				}
 			}
 			else
 			{
@@ -641,7 +659,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             if (faultResetCompleteEvent != null)
 			{
                 // Raise the event
-				faultResetCompleteEvent.BeginInvoke(this,ea,null,null);
+				foreach (EventHandler<FaultResetCompleteEventArgs> handler in faultResetCompleteEvent.GetInvocationList())
+				{
+					handler.BeginInvoke(this, ea, null, null);
+				}
 				}
 			else
 				{
@@ -658,7 +679,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             if (deviceDetectionStartedEvent != null)
             {
                 // Raise the event
-                deviceDetectionStartedEvent.BeginInvoke(this, ea, null, null);
+                foreach (EventHandler<DeviceDetectEventArgs> handler in deviceDetectionStartedEvent.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, ea, null, null);
+                }
             }
             else
             {
@@ -675,7 +699,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             if (deviceDetectionEndEvent != null)
             {
                 // Raise the event
-                deviceDetectionEndEvent.BeginInvoke(this, ea, null, null);
+                foreach (EventHandler<DeviceDetectEventArgs> handler in deviceDetectionEndEvent.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, ea, null, null);
+                }
             }
             else
             {
@@ -694,7 +721,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             if (errorEvent != null)
 			{
                 // Raise the event
-				errorEvent.BeginInvoke(this, ea, null, null);
+				foreach (EventHandler<ErrorEventArgs> handler in errorEvent.GetInvocationList())
+				{
+					handler.BeginInvoke(this, ea, null, null);
+				}
 			}
 			else
 			{
@@ -784,14 +814,12 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 				else if (processorStates.ContainsValue(FaultModelState.Ready))
 				{
 					// The retrieval time stamp is also refreshed whenever the combined state
-					// settles to Ready or Initialized, not only when a reading-complete notice is
-					// raised.
+					// settles to Ready, not only when a reading-complete notice is raised.
 					lastRetrievalDateTime = DateTime.Now;
 					State = FaultModelState.Ready;
 				}
 				else if (processorStates.ContainsValue(FaultModelState.Initialized))
 				{
-					lastRetrievalDateTime = DateTime.Now;
 					State = FaultModelState.Initialized;
 				}
 

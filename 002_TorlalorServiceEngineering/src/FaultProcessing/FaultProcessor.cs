@@ -12,9 +12,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
     abstract class FaultProcessor
     {
         /// <summary>
-        /// Static, so it is shared by every processor instance; it starts unsignaled.
+        /// Static, so it is shared by every processor instance; it starts signaled, so a read of one
+        /// network alone passes it.
         /// </summary>
-        public static ManualResetEvent faultReadingEvent = new ManualResetEvent(false);
+        public static ManualResetEvent faultReadingEvent = new ManualResetEvent(true);
 
         /// <summary>
         /// delegate encapsulating reset faults method with multiple devices as argument.
@@ -142,7 +143,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 {
                     Dictionary<uint, DeviceFaultPair>.ValueCollection deviceFaultPairCollection = faultSystem.Values;
                     // An empty fault system means no device was found, so the error last recorded
-                    // by RaiseErrorEvent is rethrown instead of returning an empty array.
+                    // by RaiseErrorEvent, if any, is rethrown instead of returning an empty array.
                     if (deviceFaultPairCollection.Count > 0)
                     {
                         // copy to an array
@@ -157,7 +158,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                             devices.Add(pair.Device);
                         }
                     }
-                    else
+                    else if (networkErrorException != null)
                     {
                         // Need this for failed J1939 connection
                         throw networkErrorException;
@@ -223,6 +224,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         public virtual bool ResetInactiveFaults()
         {
             bool requested = false;
+            uint[] deviceAddresses = null;
             Dictionary<uint, DeviceFaultPair>.ValueCollection deviceFaultPairCollection;
             lock (faultDataLock)
             {
@@ -230,10 +232,11 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 if (faultSystem.Count > 0)
                 {
                     deviceFaultPairCollection = faultSystem.Values;
-                    // The resetDevices field is replaced here under the lock, and the same list is
-                    // read again after the lock is released.
+                    // The resetDevices field is replaced here under the lock, and copied before the
+                    // lock is released.
                     resetDevices = DevicesWithInactiveFaults(deviceFaultPairCollection);
                     requested = resetDevices.Count > 0;
+                    deviceAddresses = resetDevices.ToArray();
                 }
             }
 
@@ -243,7 +246,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                 // The reset runs asynchronously through the delegate, so the return value only
                 // says a request was made; the outcome is reported through FaultResetUpdateEvent
                 // and FaultResetCompleteEvent.
-                resetFaults.BeginInvoke(resetDevices.ToArray(), null, null);
+                resetFaults.BeginInvoke(deviceAddresses, null, null);
             }
 
             return requested;

@@ -369,14 +369,18 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 
                 lock (deviceFaultReadStatusLock)
                 {
-                    foreach (KeyValuePair<uint, FaultReadStatus> readStatus in this.deviceFaultReadStatus)
+                    // Fault and detection handlers change the statuses under packetReceivedLock.
+                    lock (packetReceivedLock)
                     {
-                        // Reading is complete when no device is still Requested. Timed-out devices
-                        // count as done.
-                        if (deviceFaultReadStatus[readStatus.Key] == FaultReadStatus.Requested)
+                        foreach (KeyValuePair<uint, FaultReadStatus> readStatus in this.deviceFaultReadStatus)
                         {
-                            isDeviceFaultReadingComplete = false;
-                            break;
+                            // Reading is complete when no device is still Requested. Timed-out
+                            // devices count as done.
+                            if (deviceFaultReadStatus[readStatus.Key] == FaultReadStatus.Requested)
+                            {
+                                isDeviceFaultReadingComplete = false;
+                                break;
+                            }
                         }
                     }
                 }
@@ -762,7 +766,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             uint temp1 = (uint)(temp);
             uint temp2 = temp1 | Mask1;
 
-            short temp3 = (short)(value & temp2);
+            ushort temp3 = (ushort)(value & temp2);
             double rpm = (double)temp3 * rpmBitResolutionEngineSpeed;
 
             this.engineSpeed[deviceAddress] = rpm;
@@ -813,11 +817,11 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                     allFaultRead = CacheFaults(tempFaults, packet.MID);
 
                     // One slot of the per-device counter array counts received fault samples. The
-                    // read completes when the count reaches maxSamples - 1. With the default of 3,
-                    // that happens on the second fault packet.
+                    // read completes when the count reaches maxSamples. With the default of 3,
+                    // that happens on the third fault packet.
                     faultsReceived[packet.MID][(uint)PacketType.Fault] = faultsReceived[packet.MID][(uint)PacketType.Fault] + 1;
 
-                    if (faultsReceived[packet.MID][(uint)PacketType.Fault] == (maxSamples - 1))
+                    if (faultsReceived[packet.MID][(uint)PacketType.Fault] == maxSamples)
                     {
                         deviceFaultReadStatus[packet.MID] = FaultReadStatus.Complete;
                         allFaultRead = true;
@@ -912,6 +916,8 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 
 			this.faultSystem.Clear();
             this.faultsReceived.Clear();
+            this.faultsCache.Clear();
+            this.lampsCache.Clear();
             this.engineSpeed.Clear();
             this.vehicleSpeed.Clear();
             this.deviceFaultReadStatus.Clear();

@@ -338,9 +338,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 
             if (0 == pclReadMessageTimeout)
             {
-                // The read timeout default reuses the 5000 ms detect-device value, not
-                // defaultPCLReadMessageTimeout.
-                pclReadMessageTimeout = defaultPCLDetectDeviceTimeout;
+                pclReadMessageTimeout = defaultPCLReadMessageTimeout;
             }
 
             pclRetryCount = Convert.ToUInt64(System.Configuration.ConfigurationManager.AppSettings.Get(driverPrefix+keyRetryCountPostFix));
@@ -639,10 +637,8 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         /// <param name="data">Not used</param>
         protected override void InternalReadFaults(object data)
         {
-            // The shared faultReadingEvent works as a gate across readers. After Reset, WaitOne
-            // blocks until another path calls Set.
-            FaultProcessor.faultReadingEvent.Reset();
-
+            // The shared faultReadingEvent works as a gate across readers. A read of all networks
+            // closes it before the reads start, and WaitOne blocks until another path calls Set.
             ulong pclReadMessageTimeout = 0;
             ulong pclRetryCount = 0;
             FaultProcessor.faultReadingEvent.WaitOne();
@@ -676,9 +672,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                     deviceList = this.j1939DeviceDetector.DetectDevice((int)this.adapter.DeviceID, driverPrefix, (int)pclDetectDeviceTimeout);
 
 
-                    // The events array is created only when devices were found. With an empty list
-                    // the loop does not run, and WaitAll is then given the array left from an
-                    // earlier read, or null.
+                    // The events array is created, and waited on, only when devices were found.
                     if(0 < deviceList.Count)
                     {
                         this.pclManualEvents = new ManualResetEvent[deviceList.Count];
@@ -696,7 +690,14 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 
                     // This blocks until every worker has set its event. Each worker sets it even
                     // after a swallowed error.
-                    WaitHandle.WaitAll(this.pclManualEvents);
+                    if(0 < deviceList.Count)
+                    {
+                        WaitHandle.WaitAll(this.pclManualEvents);
+                        foreach(ManualResetEvent pclManualEvent in this.pclManualEvents)
+                        {
+                            pclManualEvent.Close();
+                        }
+                    }
 
                     CurrentState = FaultModelState.Ready;
 
@@ -1142,15 +1143,14 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             short convert = 0xFF;
             uint convert1 = 0xFF00;
             // This takes engine speed from little-endian data bytes 3..4. The OR with 0xFF and the
-            // AND with 0xFF00|low byte together rebuild (high<<8)|low. The result is cast to
-            // short, so raw values at or above 0x8000 come out negative.
+            // AND with 0xFF00|low byte together rebuild (high<<8)|low, an unsigned value.
             short revData3 = data[4];
             byte number4Shift = shiftSpnSecondByte;
             short revData2 = data[3];
             revData3 <<= number4Shift;
             revData3 |= convert;
             uint convert2 = (uint)revData2 | convert1;
-            short data2 = (short)(revData3 & convert2);
+            ushort data2 = (ushort)(revData3 & convert2);
             // The scale is 0.125 rpm per bit. For example, a raw value of 0x1900 (6400) gives 800
             // rpm.
             double engSpeed = data2 * rpmPerBitGainEngineSpeed;
@@ -1172,7 +1172,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             revData3 <<= number4Shift;
             revData3 |= convert;
             uint convert2 = (uint)revData2 | convert1;
-            short data2 = (short)(revData3 & convert2);
+            ushort data2 = (ushort)(revData3 & convert2);
             // The scale is 1/256 km/h per bit. For example, a raw value of 0x1900 (6400) gives 25
             // km/h.
             double vehicleSpd = data2 * kphPerBitGainVehicleSpeed;

@@ -49,11 +49,11 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         {
             bool acceptFrame = false;
             // A packet with null Data throws here, because the null check covers only the packet.
-            if (packet != null && packet.Data.Length > 0)
+            if (packet != null && packet.SourceAddress == sourceAddress && packet.Data.Length > 0)
             {
                 // A global 0xEC frame with control bit 0x20 starts a new session and throws away
                 // any earlier one.
-                if (packet.Pgn == 0xEC && packet.DestinationAddress == 0xFF && (packet.Data[ControlBytePosition] & BAMControlByte) != 0)
+                if (packet.Pgn == J1939Network.PgnConnectionManagement && packet.DestinationAddress == 0xFF && (packet.Data[ControlBytePosition] & BAMControlByte) != 0)
                 {
                     State = BuildState.Starting;
                     if (packet.Data.Length >= J1939FrameLength)
@@ -69,7 +69,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                         acceptFrame = false;
                     }
                 }
-                else if (packet.Pgn == 0xEB && packet.DestinationAddress == 0xFF)
+                else if (packet.Pgn == J1939Network.PgnTransportData && packet.DestinationAddress == 0xFF)
                 {
                     State = BuildState.Building;
                     // The next frame number must be one more than the last; a repeated number is

@@ -37,7 +37,12 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         /// <summary>
         /// Synchronization object for reading the communication network
         /// </summary>
-        private object readingLock;
+        private object readingLock = new object();
+
+        /// <summary>
+        /// Identifies the thread of the latest Start; an older thread ends after its read.
+        /// </summary>
+        private object readerToken;
 
         private event J1708PacketReceived J1708PacketReceivedEventHolder;   // Less efficient if we have lots of clients.
 
@@ -220,11 +225,12 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                 IJ1708Packet packet = ToPacket(multisectionStreams[spacket.MID]);
                 multisectionStreams[spacket.MID].Clear();
 
-                if (J1708PacketReceivedEventHolder != null)
+                J1708PacketReceived packetReceived = J1708PacketReceivedEventHolder;
+                if (packetReceived != null)
                 {
                     // Subscribers are called on the reader's pool thread, with the network as the
                     // sender.
-                    J1708PacketReceivedEventHolder(network, new J1708PacketReceivedEventArgs(packet));
+                    packetReceived(network, new J1708PacketReceivedEventArgs(packet));
                 }
             }
 
@@ -239,8 +245,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         {
             // The flag is set before the work item is queued, so the loop condition is already
             // true when threadProc starts.
+            this.readerToken = new object();
             this.reading = true;
-            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(threadProc));
+            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(threadProc), this.readerToken);
         }
 
         private enum Pid
@@ -290,7 +297,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         {
             // This loop is a bit inefficient - it will process any remaining messages in the queue until
             // the Stop() method is completely finished executing.  This could be addressed with another "lock" object.
-            while (this.reading)
+            while (this.reading && stateInfo == this.readerToken)
             {
                 try
                 {
@@ -298,16 +305,17 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                     // This is a blocking read. The loop checks the reading flag only after a read
                     // returns, so a Stop takes effect once the current read completes.
                     communicator.ReadMessage(clientId, out data, RP1210A.BlockingCall.Yes);
-                    // The raw bytes and the parsed packet are added in the same order, so index i
-                    // in both lists refers to the same message. dumpPackets depends on this.
-                    lock (orignalMessage)
-                    {
-                        orignalMessage.Add(data);
-                    }
                     J1708StreamPacket spacket = new J1708StreamPacket(data, false);
-                    lock (packets)
+                    // The raw bytes and the parsed packet are added under one lock, so index i
+                    // in both lists refers to the same message. dumpPackets depends on this.
+                    // They are kept only while the dump is logged.
+                    if (Utils.IsDefined(LogCategory.FaultModel_NetworkCommunication_J1708_AsyncReader_PacketDump))
                     {
-                        packets.Add(spacket);
+                        lock (orignalMessage)
+                        {
+                            orignalMessage.Add(data);
+                            packets.Add(spacket);
+                        }
                     }
 
                     // A packet that is not part of a multisection message goes straight to
@@ -316,9 +324,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                     {
                         IJ1708Packet packet = new J1708Packet(spacket);
 
-                        if (J1708PacketReceivedEventHolder != null)
+                        J1708PacketReceived packetReceived = J1708PacketReceivedEventHolder;
+                        if (packetReceived != null)
                         {
-                            J1708PacketReceivedEventHolder(network, new J1708PacketReceivedEventArgs(packet));
+                            packetReceived(network, new J1708PacketReceivedEventArgs(packet));
                         }
                     }
                     else
@@ -374,9 +383,12 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             {
                 this.reading = false;   // Stop the loop.
                 // The dump runs before the lists are cleared, because it reads them.
-                dumpPackets();
-                packets.Clear();        // Clear list of packets
-                orignalMessage.Clear();        // Clear list of packets
+                lock (orignalMessage)
+                {
+                    dumpPackets();
+                    packets.Clear();        // Clear list of packets
+                    orignalMessage.Clear();        // Clear list of packets
+                }
             }
         }
 
@@ -575,14 +587,13 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         /// <seealso cref="RP1210A.GetFilters"/>
         public void GetFilters(out IJ1708Packet[] mask, out IJ1708Packet[] match)
         {
-            // The arrays are sized outside the lock. A pair added between sizing and copying would
-            // make the index go past the end.
-            mask = new IJ1708Packet[this.maskMatchPairs.Count];
-            match = new IJ1708Packet[this.maskMatchPairs.Count];
-
             int i = 0;
             lock (maskMatchPairs)
             {
+                // The arrays are sized under the lock, so they match the pairs copied below.
+                mask = new IJ1708Packet[this.maskMatchPairs.Count];
+                match = new IJ1708Packet[this.maskMatchPairs.Count];
+
                 foreach (Pair<IJ1708Packet, IJ1708Packet> maskMatch in this.maskMatchPairs)
                 {
                     mask[i] = maskMatch.First;
@@ -619,7 +630,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             Pair<IJ1708Packet, IJ1708Packet> maskMatch = new Pair<IJ1708Packet, IJ1708Packet>(mask, match);
 
             // Pair class implements Equals for us.
-            return this.maskMatchPairs.Contains(maskMatch);
+            lock (maskMatchPairs)
+            {
+                return this.maskMatchPairs.Contains(maskMatch);
+            }
         }
 
         /// <summary>
@@ -682,6 +696,14 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             // The new ID is used only by later hardware calls. Filters already set on the old ID
             // are not moved over.
             set { clientId = value; }
+        }
+
+        /// <summary>
+        /// The RP1210A instance of the network's current connection
+        /// </summary>
+        public RP1210A Communicator
+        {
+            set { communicator = value; }
         }
     }
 }

@@ -48,8 +48,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             else if (ex is RP1210A.HardwareException)
             {
                 RP1210A.HardwareException hwEx = (RP1210A.HardwareException)ex;
-                // Hardware errors other than bus off or not responding fall through and leave the
-                // result null.
+                // Hardware errors other than bus off or not responding stay a plain NetworkException.
                 if (hwEx.ErrorCode == RP1210A.HardwareException.ErrorCodeType.ErrBusOff)
                 {
                     netException = new InvalidNetworkException(msg, ex);
@@ -60,6 +59,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                 else if (hwEx.ErrorCode == RP1210A.HardwareException.ErrorCodeType.ErrHardwareNotResponding)
                 {
                     netException = new InvalidAdapterException(msg, ex);
+                }
+                else
+                {
+                    netException = new NetworkException(msg, ex);
                 }
             }
 

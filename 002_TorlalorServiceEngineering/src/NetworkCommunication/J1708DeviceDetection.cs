@@ -77,38 +77,42 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 
 			uint address = eventArgs.Packet.MID;
 
-			// Any packet from an unknown MID registers the unit, even if it is not an identity
-			// reply. Such units are reported at timeout with no make, model or serial number.
-			if (!this.pendingDevices.ContainsKey(address) && (this.detectedAddresses.BinarySearch(address) < 0)) {
+			// The timeout clears these collections on another thread, so they are used under its lock.
+			lock (this.pendingDevices) {
 
-				lock(this.pendingDevices){
-					this.pendingDevices[address] = new Device(NetworkProtocol.J1708);
-					this.pendingDevices[address].Address = (uint)address;
-				}
-			}
+				// Any packet from an unknown MID registers the unit, even if it is not an identity
+				// reply. Such units are reported at timeout with no make, model or serial number.
+				if (!this.pendingDevices.ContainsKey(address) && (this.detectedAddresses.BinarySearch(address) < 0)) {
 
-			// Only a reply whose first data byte matches the PID requested in DetectDevices
-			// carries the identity fields.
-			if (this.pendingDevices.ContainsKey(address) && (eventArgs.Packet.Data.Length > 0) && (eventArgs.Packet.Data[0] == 243)) {
-
-				lock (this.pendingDevices) {
-					this.pendingDevices[address].Make = getMake(eventArgs.Packet.Data);
-					this.pendingDevices[address].Model = getModel(eventArgs.Packet.Data);
-					this.pendingDevices[address].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
+					lock(this.pendingDevices){
+						this.pendingDevices[address] = new Device(NetworkProtocol.J1708);
+						this.pendingDevices[address].Address = (uint)address;
+					}
 				}
 
-				if (DeviceDetectedEvent != null) {
-					this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs(this.pendingDevices[address]));
-				}
+				// Only a reply whose first data byte matches the PID requested in DetectDevices
+				// carries the identity fields.
+				if (this.pendingDevices.ContainsKey(address) && (eventArgs.Packet.Data.Length > 0) && (eventArgs.Packet.Data[0] == 243)) {
 
-				lock (this.pendingDevices) {
-					// Moving the address into detectedAddresses stops later replies from the same
-					// unit being reported again.
-					this.pendingDevices.Remove(address);
+					lock (this.pendingDevices) {
+						this.pendingDevices[address].Make = getMake(eventArgs.Packet.Data);
+						this.pendingDevices[address].Model = getModel(eventArgs.Packet.Data);
+						this.pendingDevices[address].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
+					}
+
+					if (DeviceDetectedEvent != null) {
+						this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs(this.pendingDevices[address]));
+					}
+
+					lock (this.pendingDevices) {
+						// Moving the address into detectedAddresses stops later replies from the same
+						// unit being reported again.
+						this.pendingDevices.Remove(address);
+					}
+					this.detectedAddresses.Add(address);
+					// Kept sorted because the check above uses BinarySearch.
+					this.detectedAddresses.Sort();
 				}
-				this.detectedAddresses.Add(address);
-				// Kept sorted because the check above uses BinarySearch.
-				this.detectedAddresses.Sort();
 			}
 		}
 		
@@ -147,6 +151,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 			int index = Array.IndexOf<byte>(data, delimiter);
 
 			index = Array.IndexOf<byte>(data, delimiter, index + 1);
+			if (index < 0) {
+				return serialNumber.ToString();
+			}
 			index++;
 
 			for (; index < data.Length; index++) {
@@ -161,6 +168,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 		private void OnTimeOut(object sender, ElapsedEventArgs e) {
 
 			reader.J1708PacketReceivedEvent -= new J1708PacketReceived(reader_J1708PacketReceivedEventHandler);
+			reader.ErrorEvent -= new System.Threading.ThreadExceptionEventHandler(reader_ErrorEventHandler);
 
 			lock(this.pendingDevices){
 				foreach (uint address in this.pendingDevices.Keys) {
@@ -168,18 +176,16 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 						this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs(this.pendingDevices[address]));
 					}
 				}
-			}
 
-			// The timeout error is raised only when no unit sent any packet.
-			if ((pendingDevices.Count == 0) && (detectedAddresses.Count == 0) && (ErrorEvent != null)) {
-				ErrorEvent(network, new System.Threading.ThreadExceptionEventArgs(
-								new DetectionTimedOutException("Detection timed out. No device detected.")));
-			}
+				// The timeout error is raised only when no unit sent any packet.
+				if ((pendingDevices.Count == 0) && (detectedAddresses.Count == 0) && (ErrorEvent != null)) {
+					ErrorEvent(network, new System.Threading.ThreadExceptionEventArgs(
+									new DetectionTimedOutException("Detection timed out. No device detected.")));
+				}
 
-			lock (this.pendingDevices) {
 				pendingDevices.Clear();
+				detectedAddresses.Clear();
 			}
-			detectedAddresses.Clear();
 
 			if (DetectionEndEvent != null) {
 				DetectionEndEvent(network, new EventArgs());

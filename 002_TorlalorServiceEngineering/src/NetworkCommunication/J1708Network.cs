@@ -157,9 +157,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
                 // and detector are built later and capture this clientId.
                 uint clientId = communicator.ClientConnect(vendorDevice.DeviceID, RP1210A.Protocol.J1708, txBufferSize, rxBufferSize, false);
                 this.clientId = clientId;
-                // The filter may already exist from an earlier open with an old client ID, so it
-                // is pointed at the new one explicitly.
+                // The filter may already exist from an earlier open with an old client ID and
+                // communicator, so it is pointed at the new ones explicitly.
                 filter.ClientID = this.clientId;
+                filter.Communicator = this.communicator;
                 // State must be Opened before setFilter, which only acts in Opened or Closed.
                 this.state = State.Opened;
                 setFilter();
@@ -168,8 +169,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             }
             catch (RP1210A.NetworkException nex) {
                 Utils.Log(LogCategory.FaultModel_NetworkCommunication_J1708, nex);
-                // Undoes a partial connect so the next Open does not leak a client; state is not
-                // reset, so Opened may remain if a later step threw.
+                // Undoes a partial connect so the next Open does not leak a client or stay Opened.
                 cleanUpOpenCall();
                 throw ExceptionConverter.ToNetworkException("Exception caught in J1708Network.Open().", nex);
             }
@@ -206,6 +206,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
                 this.communicator.ClientDisconnect(this.clientId);
                 this.clientId = uint.MaxValue;
             }
+            if (this.state == State.Opened) {
+                this.state = State.Closed;
+            }
         }
 
         /// <summary>
@@ -233,7 +236,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
                 this.clientId = uint.MaxValue;
                 this._reader = null;
                 // Dropping the communicator and detector makes the next Open rebuild them; _filter
-                // is kept and given the new client ID.
+                // is kept and given the new client ID and communicator.
                 this._communicator = null;
                 this._detector = null;
             }
@@ -271,7 +274,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         /// Cancel detect
         /// </summary>
         public void CancelDetect() {
-            if (this.detector != null) {
+            if (this._detector != null) {
                 this.detector.CancelDetect();
             }
             // Runs even with no detector or no detection; resetDeviceDetectionFilters does nothing
@@ -694,8 +697,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         /// copy passes the outside listener a fresh EventArgs with this network as sender.
         /// </summary>
         private void reader_J1708PacketReceivedEvent(object sender, J1708PacketReceivedEventArgs eventArgs) {
-            if (this.filter.TestPacket(eventArgs.Packet) && this.PacketReceivedEventHolder != null) {
-                this.PacketReceivedEventHolder(this, new J1708PacketReceivedEventArgs(eventArgs.Packet));
+            J1708PacketReceived packetReceived = this.PacketReceivedEventHolder;
+            if (this.filter.TestPacket(eventArgs.Packet) && packetReceived != null) {
+                packetReceived(this, new J1708PacketReceivedEventArgs(eventArgs.Packet));
             }
         }
 
@@ -847,8 +851,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             get
             {
                 if (_filter == null) {
-                    // Built once and kept across Close; Open updates ClientID but the communicator
-                    // captured here may be the old instance.
+                    // Built once and kept across Close; Open updates its ClientID and communicator.
                     _filter = new J1708Filter(this.communicator, this.clientId);
                 }
                 return _filter;

@@ -146,10 +146,13 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         /// Starts the reader and begins notifying about incoming packets
         /// </summary>
         private void Start() {
+            // A thread still blocked in a read from an earlier start ends once its read returns,
+            // because it holds an older token.
+            this.readerToken = new object();
             this.reading = true;
             // Reading runs on a pool thread; reading is set first so the loop does not exit at
             // once.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(threadProc));
+            ThreadPool.QueueUserWorkItem(new WaitCallback(threadProc), this.readerToken);
         }
 
         private List<IJ1939Packet> packets = new List<IJ1939Packet>(initialPacketCapacity);
@@ -158,7 +161,8 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         /// Guarded by readingLock because the pool thread polls it while other threads call Stop.
         /// </summary>
         private bool _reading = true;
-        private object readingLock;
+        private object readingLock = new object();
+        private object readerToken;
 
         private bool reading {
             get
@@ -179,19 +183,21 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         /// Control the thread processing
         /// </summary>
         private void threadProc(Object stateInfo) {
-            while (this.reading) {
+            while (this.reading && stateInfo == this.readerToken) {
                 try {
                     byte[] stream;
                     communicator.ReadMessage(this.clientId, out stream, RP1210A.BlockingCall.Yes);
-                    // Raw bytes are kept in step with parsed packets so the dump can pair them by
-                    // index; a parse failure leaves the two lists out of step.
-                    lock (this.orignalMessage) {
-                        this.orignalMessage.Add(stream);
-                    }
 
                     // Always parsed in the no-echo layout.
                     IJ1939Packet packet = this.ToPacket(stream, false);
-                    this.packets.Add(packet);
+                    // Raw bytes are kept in step with parsed packets, under one lock, so the dump
+                    // can pair them by index; they are kept only while the dump is logged.
+                    if (Utils.IsDefined(LogCategory.FaultModel_NetworkCommunication_J1939_AsyncReader_PacketDump)) {
+                        lock (this.orignalMessage) {
+                            this.orignalMessage.Add(stream);
+                            this.packets.Add(packet);
+                        }
+                    }
 
                     this.packetDispatcher.Send(packet);
                 }
@@ -228,9 +234,11 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             if (this.reading) {
                 this.reading = false;
                 // Dumped before clearing, since Clear throws the buffered packets away.
-                this.dumpPackets();
-                this.packets.Clear();
-                this.orignalMessage.Clear();
+                lock (this.orignalMessage) {
+                    this.dumpPackets();
+                    this.packets.Clear();
+                    this.orignalMessage.Clear();
+                }
             }
         }
 

@@ -93,12 +93,14 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         public void CancelDetect()
         {
             if(reader != null) reader.J1939PacketReceivedEvent -= new J1939PacketReceived(reader_J1939PacketReceivedEventHandler);
+            if(reader != null) reader.ErrorEvent -= new ThreadExceptionEventHandler(reader_ErrorEventHandler);
             timer.Stop();
             lock (pendingDevices)
             {
                 pendingDevices.Clear();
+                detectedAddresses.Clear();
+                cipgnRequestedDevices.Clear();
             }
-            detectedAddresses.Clear();
         }
         #endregion
 
@@ -125,51 +127,55 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         private void reader_J1939PacketReceivedEventHandler(object sender, J1939PacketReceivedEventArgs eventArgs)
         {
             uint source = eventArgs.Packet.SourceAddress;
-            // 255 is the global address and 254 the null address; neither names a single unit, so
-            // packets from them are ignored.
-            if (source != 255u && source != 254u) 
+            // The timeout clears these collections on another thread, so they are used under its lock.
+            lock (pendingDevices)
             {
-                // BinarySearch needs detectedAddresses to stay sorted, which is why every Add
-                // below is followed by Sort.
-                if (!pendingDevices.ContainsKey(source) && detectedAddresses.BinarySearch(source) < 0)
+                // 255 is the global address and 254 the null address; neither names a single unit, so
+                // packets from them are ignored.
+                if (source != 255u && source != 254u) 
                 {
-                    lock (pendingDevices)
+                    // BinarySearch needs detectedAddresses to stay sorted, which is why every Add
+                    // below is followed by Sort.
+                    if (!pendingDevices.ContainsKey(source) && detectedAddresses.BinarySearch(source) < 0)
                     {
-                        pendingDevices[source] = new Device(NetworkProtocol.J1939);
-                        pendingDevices[source].Address = source;
-                        Utils.Log(LogCategory.Threshold, "Device found: Address:{0} Packet:{1}", source, eventArgs.Packet);
+                        lock (pendingDevices)
+                        {
+                            pendingDevices[source] = new Device(NetworkProtocol.J1939);
+                            pendingDevices[source].Address = source;
+                            Utils.Log(LogCategory.Threshold, "Device found: Address:{0} Packet:{1}", source, eventArgs.Packet);
+                        }
                     }
-                }
-                // PGN 65259 carries the make, model and serial number. Once it arrives, the unit
-                // is reported and moved from pending to detected, so later packets from it are
-                // ignored.
-                if (pendingDevices.ContainsKey(source) && eventArgs.Packet.Pgn == 65259u)
-                {
-                    lock (pendingDevices)
+                    // PGN 65259 carries the make, model and serial number. Once it arrives, the unit
+                    // is reported and moved from pending to detected, so later packets from it are
+                    // ignored.
+                    if (pendingDevices.ContainsKey(source) && eventArgs.Packet.Pgn == 65259u)
                     {
-                        pendingDevices[source].Make = getMake(eventArgs.Packet.Data);
-                        pendingDevices[source].Model = getModel(eventArgs.Packet.Data);
-                        pendingDevices[source].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
-                    }
+                        lock (pendingDevices)
+                        {
+                            pendingDevices[source].Make = getMake(eventArgs.Packet.Data);
+                            pendingDevices[source].Model = getModel(eventArgs.Packet.Data);
+                            pendingDevices[source].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
+                        }
 
-                    if (this.DeviceDetectedEvent != null)
-                        this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs((Device)pendingDevices[source]));
+                        if (this.DeviceDetectedEvent != null)
+                            this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs((Device)pendingDevices[source]));
 
-                    lock (pendingDevices)
-                    {
-                        pendingDevices.Remove(source);
+                        lock (pendingDevices)
+                        {
+                            pendingDevices.Remove(source);
+                        }
+                        detectedAddresses.Add(source);
+                        detectedAddresses.Sort();
                     }
-                    detectedAddresses.Add(source);
-                    detectedAddresses.Sort();
-                }
-                else
-                {
-                    // Any other packet from a unit not yet identified triggers one request for PGN
-                    // 65259. Entries here are removed only in OnTimeOut.
-                    if (!cipgnRequestedDevices.ContainsKey(source))
+                    else
                     {
-                        network.sendPgnRequest(source, 65259u);
-                        cipgnRequestedDevices[source] = true;
+                        // Any other packet from a unit not yet identified triggers one request for PGN
+                        // 65259. Entries here are removed in OnTimeOut and CancelDetect.
+                        if (!cipgnRequestedDevices.ContainsKey(source))
+                        {
+                            network.sendPgnRequest(source, 65259u);
+                            cipgnRequestedDevices[source] = true;
+                        }
                     }
                 }
             }
@@ -205,6 +211,8 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             // delimiter, "S9", delimiter gives "S9".
             int index = Array.IndexOf(data, delimiter);
             index = Array.IndexOf(data, delimiter, index + 1);
+            if (index < 0)
+                return sb.ToString();
             index++;
             for (; index < data.Length; index++)
             {
@@ -222,6 +230,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         private void OnTimeOut(object sender, ElapsedEventArgs e) 
         {
             reader.J1939PacketReceivedEvent -= new J1939PacketReceived(reader_J1939PacketReceivedEventHandler);           
+            reader.ErrorEvent -= new ThreadExceptionEventHandler(reader_ErrorEventHandler);
             lock (pendingDevices)
             {
                 foreach (uint address in pendingDevices.Keys)
@@ -229,22 +238,19 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                     if (this.DeviceDetectedEvent != null)
                         this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs((Device)pendingDevices[address]));
                 }
-            }
-            // The error is raised only when no unit answered at all.
-            if (pendingDevices.Count == 0 && detectedAddresses.Count == 0)
-            {
-                if (ErrorEvent != null)
+                // The error is raised only when no unit answered at all.
+                if (pendingDevices.Count == 0 && detectedAddresses.Count == 0)
                 {
-                    this.ErrorEvent(network, new ThreadExceptionEventArgs(
-                        new DetectionTimedOutException("Detection timed out. No device detected.")));
-                }                
-            }
-            lock (pendingDevices)
-            {
+                    if (ErrorEvent != null)
+                    {
+                        this.ErrorEvent(network, new ThreadExceptionEventArgs(
+                            new DetectionTimedOutException("Detection timed out. No device detected.")));
+                    }                
+                }
                 pendingDevices.Clear();
+                this.detectedAddresses.Clear();
+                cipgnRequestedDevices.Clear();
             }
-            this.detectedAddresses.Clear();
-            cipgnRequestedDevices.Clear();
             if(this.DetectionEndEvent != null)
                 DetectionEndEvent(network, new EventArgs());
         }
@@ -264,10 +270,11 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         {
             if (!isDisposed)
             {
-                // The timer is disposed only on an explicit Dispose; the finalizer path touches no
-                // managed objects.
+                // The timer is disposed, and the reader's handlers removed, only on an explicit
+                // Dispose; the finalizer path touches no managed objects.
                 if (disposing)
                 {                  
+                    CancelDetect();
                     timer.Dispose();                    
                 }                
             }

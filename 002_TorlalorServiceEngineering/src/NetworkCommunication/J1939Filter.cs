@@ -97,13 +97,12 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         }
 
         public void GetFilters(out IJ1939Packet[] mask, out IJ1939Packet[] match) {
-            // The array sizes are read before the lock, so they rely on no other thread changing
-            // the list until the copy finishes.
-            mask = new IJ1939Packet[maskMatchPairs.Count] ;
-            match = new IJ1939Packet[maskMatchPairs.Count] ;
             int count = 0 ;
 
             lock(maskMatchPairs) {
+                // The array sizes are read under the lock, so they match the pairs copied below.
+                mask = new IJ1939Packet[maskMatchPairs.Count] ;
+                match = new IJ1939Packet[maskMatchPairs.Count] ;
                 foreach(Pair<IJ1939Packet,IJ1939Packet> pair in maskMatchPairs) {
                     mask[count] = pair.First ;
                     match[count] = pair.Second ;
@@ -124,7 +123,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         public bool FilterExists(IJ1939Packet mask, IJ1939Packet match) {
             Pair<IJ1939Packet,IJ1939Packet> pair = new Pair<IJ1939Packet,IJ1939Packet>(mask, match);
 
-            return maskMatchPairs.Contains(pair);
+            lock(maskMatchPairs) {
+                return maskMatchPairs.Contains(pair);
+            }
         }
 
         public bool TestPacket(IJ1939Packet packet) {
@@ -163,6 +164,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 
         public uint ClientID {
             set { clientId = value; }
+        }
+
+        public RP1210A Communicator {
+            set { communicator = value; }
         }
     }
 }

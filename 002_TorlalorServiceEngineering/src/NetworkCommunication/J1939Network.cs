@@ -17,8 +17,8 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
       private const uint detectionTimeout = 5000;
 
       // PGNs of commonly used J1939 protocol messages.
-      public const uint PgnTransportData             = 0x00EB; 
-      public const uint PgnConnectionManagement      = 0X00EC; 
+      public const uint PgnTransportData             = 0x0EB00;
+      public const uint PgnConnectionManagement      = 0x0EC00;
       public const uint PgnRequest                   = 0x0EA00;
       public const uint PgnAddressClaim              = 0x0EE00;
       public const uint PgnComponentIdentification   = 0x0FEEB;
@@ -182,9 +182,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             // The address must be claimed before the filter takes the client id and before the
             // state becomes Opened, because setFilter only acts in the Opened state.
             acquireAddress();
-            // The filter may already exist with the old client id if a subscriber was added before
-            // Open, so its id is refreshed here.
+            // The filter may already exist with the old client id and communicator if a subscriber
+            // was added before Open, so both are refreshed here.
             this.filter.ClientID = this.clientId;
+            this.filter.Communicator = this.communicator;
             this.state = State.Opened;
 
             // It is not required to open the filters. 
@@ -202,7 +203,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
          {
             Utils.Log(LogCategory.FaultModel_NetworkCommunication_J1939, nex);
             // Any failure after ClientConnect disconnects the client so a later Open can start
-            // again from the Closed or Uninitialized state; the state itself is left unchanged.
+            // again from the Closed or Uninitialized state; an Opened state becomes Closed.
             cleanUpOpenCall();
 
             // Convert to public api exception
@@ -258,8 +259,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             {
                // A blocking call, so Open waits for each claim attempt to finish before trying the
                // next address.
-               this.communicator.ProtectJ1939Address(this.clientId, useableSourceAddress[i], this.J1939Name, RP1210A.BlockingCall.Yes);
+               // The name that is claimed carries the address tried, and is kept once claimed.
                this.SourceAddress = useableSourceAddress[i];
+               this.communicator.ProtectJ1939Address(this.clientId, useableSourceAddress[i], this.J1939Name, RP1210A.BlockingCall.Yes);
                success = true;
             }
             catch (RP1210A.AddressClaimException acex)
@@ -295,6 +297,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
          {
             communicator.ClientDisconnect(this.clientId);
             this.clientId = uint.MaxValue;
+         }
+         if (this.state == State.Opened)
+         {
+            this.state = State.Closed;
          }
       }
 
@@ -390,7 +396,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
       /// </summary>
       public void CancelDetect()
       {
-         if (this.detector != null)
+         if (this._detector != null)
          {
             this.detector.CancelDetect();
          }
@@ -1007,9 +1013,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
       private void reader_J1939PacketReceivedEvent(object sender, J1939PacketReceivedEventArgs eventArgs)
       {
          // Call the clients packet received event handler after filtering the packet.
-         if (this.filter.TestPacket(eventArgs.Packet) && (PacketReceivedEventHolder != null))
+         J1939PacketReceived packetReceived = PacketReceivedEventHolder;
+         if (this.filter.TestPacket(eventArgs.Packet) && (packetReceived != null))
          {
-            PacketReceivedEventHolder(this, new J1939PacketReceivedEventArgs(eventArgs.Packet));
+            packetReceived(this, new J1939PacketReceivedEventArgs(eventArgs.Packet));
          } 
       }
 

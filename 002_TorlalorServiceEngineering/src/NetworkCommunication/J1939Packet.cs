@@ -31,7 +31,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         }
 
         /// <summary>
-        /// Compares all fields and the data bytes; GetHashCode is not overridden.
+        /// Compares all fields and the data bytes; GetHashCode agrees with it.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -74,6 +74,12 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             }
 
             return result;
+        }
+
+        public override int GetHashCode()
+        {
+            // Built from fields that Equals compares, so equal packets give equal hash codes.
+            return (int)(Pgn ^ (SourceAddress << 24) ^ (DestinationAddress << 16) ^ Timestamp);
         }
 
         public override string ToString()

@@ -925,7 +925,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         {
             #region Kernel32 imports
             //Load and free the driver
-            [DllImport("Kernel32.dll", EntryPoint = "LoadLibrary")]
+            [DllImport("Kernel32.dll", EntryPoint = "LoadLibrary", SetLastError = true)]
             private extern static IntPtr LoadLibrary(String fileName);
             [DllImport("Kernel32.dll", EntryPoint = "FreeLibrary")]
             private extern static int FreeLibrary(IntPtr libHandle);
@@ -1555,9 +1555,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             // before any lookup.
             if (dllName == null) throw new DriverNotLoadedException(DriverNotLoadedException.ErrorCodeType.ErrArgumentNull, "The 'dllName' parameter to RP1210A.GetInstance is null", new ArgumentNullException("The 'dllName' parameter to RP1210A.GetInstance is null"));
             // Keys are lowercased, so names that differ only in case share one RP1210A and one
-            // loaded driver. Only the first request for a name creates an instance and calls
-            // LoadLibrary.
-            if (!wrappers.ContainsKey(dllName.ToLower()))
+            // loaded driver. Only the first request for a name, or the first after its instance
+            // was disposed, creates an instance and calls LoadLibrary.
+            if (!wrappers.ContainsKey(dllName.ToLower()) || wrappers[dllName.ToLower()].isDisposed)
             {
                 wrappers[dllName.ToLower()] = new RP1210A(dllName);
             }

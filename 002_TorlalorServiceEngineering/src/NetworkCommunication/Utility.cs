@@ -80,15 +80,17 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
 
         /// <summary>
         /// Errors from opening the file or from the serializer are not caught here and reach the
-        /// caller of OpenLogger.
+        /// caller of OpenLogger; the file is closed either way.
         /// </summary>
         private static Object loadXmlData( String fileName, Type type )
         {
             XmlSerializer ser = new XmlSerializer( type );
-            FileStream fs = new FileStream( fileName, FileMode.Open, FileAccess.Read );
-            Object obj = ser.Deserialize( fs );
+            using ( FileStream fs = new FileStream( fileName, FileMode.Open, FileAccess.Read ) )
+            {
+                Object obj = ser.Deserialize( fs );
 
-            return obj;
+                return obj;
+            }
         }
 
         /// <summary>
@@ -161,7 +163,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                             logFI.Delete( );
                         }
 
-                        Stream logFile = File.Create( loggingFilename );
+                        Stream logFile = File.Open( loggingFilename, FileMode.OpenOrCreate );
                         logFile.Seek( 0, System.IO.SeekOrigin.End );
                         // The listener owns logFile. Trace.Close in CloseLogger flushes and closes
                         // it.

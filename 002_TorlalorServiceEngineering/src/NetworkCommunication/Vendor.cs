@@ -69,15 +69,15 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                 if ( protocolString.ToLower() == NetworkProtocol.J1708.ToString().ToLower() )
                 {
                     tmpProtocols.Add( NetworkProtocol.J1708 );
-                    // uint.Parse throws FormatException on an empty or non-numeric entry, which
-                    // aborts the whole Vendor constructor. So separators like ", " in Devices are
-                    // not accepted here.
-                    this.deviceIDs[ NetworkProtocol.J1708 ] = Array.ConvertAll<string, uint>( deviceString.Trim( ).Split( new char[] { ',', ' ' } ), uint.Parse );
+                    // Empty entries, as from ", " or an empty list, are dropped; uint.Parse throws
+                    // FormatException on a non-numeric entry, which aborts the whole Vendor
+                    // constructor.
+                    this.deviceIDs[ NetworkProtocol.J1708 ] = Array.ConvertAll<string, uint>( deviceString.Trim( ).Split( new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries ), uint.Parse );
                 }
                 else if ( protocolString.ToLower() == NetworkProtocol.J1939.ToString().ToLower() )
                 {
                     tmpProtocols.Add( NetworkProtocol.J1939 );
-                    this.deviceIDs[ NetworkProtocol.J1939 ] = Array.ConvertAll<string, uint>( deviceString.Trim( ).Split( new char[] { ',', ' ' } ), uint.Parse );
+                    this.deviceIDs[ NetworkProtocol.J1939 ] = Array.ConvertAll<string, uint>( deviceString.Trim( ).Split( new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries ), uint.Parse );
                 }
             }
             this.Protocols = tmpProtocols.ToArray( );
@@ -91,7 +91,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         {
             // get list of devices
             string deviceList           = this.reader.GetString( "Devices", "VendorInformation", "", iniFilePath );
-            string[] deviceSplit        = deviceList.Trim( ).Split( new char[] { ',', ' ' } );
+            string[] deviceSplit        = deviceList.Trim( ).Split( new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries );
             List<IVendorDevice> tmpDevs = new List<IVendorDevice>( );
             
             foreach ( string dev in deviceSplit )

@@ -48,7 +48,8 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 					return;
 				}
 				ProcessStartInfo trainingStartInfo = new ProcessStartInfo();
-				if (trainingOpened == false)
+				// A viewer that has exited counts as closed, even before its Exited handler has run.
+				if (trainingOpened == false || trainingProcess.HasExited)
 				{
 					trainingStartInfo.FileName = fvTrainingFile;
 					// Mono's shell execute runs a document as a program and never reaches the desktop's
@@ -64,10 +65,10 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 					// stay true after the slideshow closes.
 					trainingProcess.EnableRaisingEvents = true;
 					trainingProcess.Exited += new EventHandler(trainingProcess_Exited);
-					trainingProcess.Start();
-					// Set only after Start returns. If Start throws, the flag stays false and the
-					// catch logs and rethrows.
-					trainingOpened = true;
+					// Set from what Start returns: false when a running viewer took the document and
+					// no process was started. If Start throws, the flag stays false and the catch
+					// logs and rethrows.
+					trainingOpened = trainingProcess.Start();
 				}
 				else
 				{

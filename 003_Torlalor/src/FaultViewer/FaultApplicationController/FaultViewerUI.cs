@@ -574,7 +574,12 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 {
                     NetworkCommunicationUtils.Log(LogCategory.Error, ex);
                     ShowProgressBar(false);
-                    UnregisterFaultReadingEvents();
+                    // Before the first model is built there is nothing to detach.
+                    if (faultModel != null)
+                    {
+                        UnregisterFaultReadingEvents();
+                    }
+                    UpdateUIControlsState(true, false, defaultCursor, true);
 
                     // No protocol is known when starting fails, so the generic text without a
                     // protocol name is used.
@@ -900,18 +905,21 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 // Protocols are marked before the model is asked to reset, so a completion raised
                 // any time after the call begins finds its key to remove. Only grids that hold
                 // inactive faults are marked.
-                if (J1939View.InactiveFaultsAvailable)
+                lock (this.activityLock)
                 {
-                    this.activityStatus[NetworkProtocol.J1939] = true;
-                }
-                if (J1708View.InactiveFaultsAvailable)
-                {
-                    this.activityStatus[NetworkProtocol.J1708] = true;
+                    if (J1939View.InactiveFaultsAvailable)
+                    {
+                        this.activityStatus[NetworkProtocol.J1939] = true;
+                    }
+                    if (J1708View.InactiveFaultsAvailable)
+                    {
+                        this.activityStatus[NetworkProtocol.J1708] = true;
+                    }
                 }
 
                 this.RegisterFaultResetEvents();
                 // NetworkProtocol.All asks for both networks in one call. A false result detaches
-                // the reset handlers straight away.
+                // the reset handlers, drops the marks and gives the window back straight away.
                 bool hasInactiveFaults = faultModel.ResetInactiveFaults(NetworkProtocol.All);
 
                 if (hasInactiveFaults == true)
@@ -921,6 +929,12 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 else
                 {
                     this.UnregisterFaultResetEvents();
+                    lock (this.activityLock)
+                    {
+                        this.activityStatus.Clear();
+                    }
+                    Application.UseWaitCursor = false;
+                    UpdateUIControlsState(true, false, defaultCursor, true);
                 }
             }
             catch (Exception ex)
@@ -947,23 +961,38 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 UpdateUIControlsState(false, false, Cursors.WaitCursor, false);
                 this.RegisterFaultResetEvents();
 
-                // The protocol is marked only after the model reports inactive faults for this
-                // address. If it reports none, the reset handlers are detached at once.
+                // The protocol is marked before the model is asked, so a completion raised any time
+                // after the call begins finds its key. If the model reports no inactive faults for
+                // this address, the handlers are detached, the mark dropped and the window given
+                // back at once.
+                lock (this.activityLock)
+                {
+                    this.activityStatus[NetworkProtocol.J1939] = true;
+                }
                 bool hasInactiveFaults = faultModel.ResetInactiveFaults(NetworkProtocol.J1939, eventArgs.Address);
 
                 if (hasInactiveFaults == true)
                 {
-                    this.activityStatus[NetworkProtocol.J1939] = true;
                     SetStatusBarMsg(ProgressUpdate.Resetting_Inactive_Faults);
                 }
                 else
                 {
                     this.UnregisterFaultResetEvents();
+                    lock (this.activityLock)
+                    {
+                        this.activityStatus.Remove(NetworkProtocol.J1939);
+                    }
+                    Application.UseWaitCursor = false;
+                    UpdateUIControlsState(true, false, defaultCursor, true);
                 }
             }
             catch (Exception ex)
             {
                 this.UnregisterFaultResetEvents();
+                lock (this.activityLock)
+                {
+                    this.activityStatus.Remove(NetworkProtocol.J1939);
+                }
                 NetworkCommunicationUtils.Log(LogCategory.Error, ex);
                 MessageBox.Show(String.Format(LocaleManager.GetString(ResourceKey.ErrResetUnknown), NetworkProtocol.J1939),
                     LocaleManager.GetString(ResourceKey.FvApplicationName), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -984,21 +1013,34 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 UpdateUIControlsState(false, false, Cursors.WaitCursor, false);
                 this.RegisterFaultResetEvents();
 
+                lock (this.activityLock)
+                {
+                    this.activityStatus[NetworkProtocol.J1708] = true;
+                }
                 bool hasInactiveFaults = faultModel.ResetInactiveFaults(NetworkProtocol.J1708, eventArgs.Address);
                 
                 if (hasInactiveFaults == true)
                 {
-                    this.activityStatus[NetworkProtocol.J1708] = true;
                     SetStatusBarMsg(ProgressUpdate.Resetting_Inactive_Faults);
                 }
                 else
                 {
                     this.UnregisterFaultResetEvents();
+                    lock (this.activityLock)
+                    {
+                        this.activityStatus.Remove(NetworkProtocol.J1708);
+                    }
+                    Application.UseWaitCursor = false;
+                    UpdateUIControlsState(true, false, defaultCursor, true);
                 }
             }
             catch (Exception ex)
             {
                 this.UnregisterFaultResetEvents();
+                lock (this.activityLock)
+                {
+                    this.activityStatus.Remove(NetworkProtocol.J1708);
+                }
                 NetworkCommunicationUtils.Log(LogCategory.Error, ex);
                 MessageBox.Show(String.Format(LocaleManager.GetString(ResourceKey.ErrResetUnknown), NetworkProtocol.J1708),
                     LocaleManager.GetString(ResourceKey.FvApplicationName), MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -48,7 +48,8 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     return;
                 }
                 ProcessStartInfo helpStartInfo = new ProcessStartInfo();
-				if (helpOpened == false)
+				// A viewer that has exited counts as closed, even before its Exited handler has run.
+				if (helpOpened == false || helpProcess.HasExited)
 				{
 					helpStartInfo.FileName = fvHelpFile;
 					// Mono's shell execute runs a document as a program and never reaches the desktop's
@@ -64,10 +65,10 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 					// false.
 					helpProcess.EnableRaisingEvents = true;
 					helpProcess.Exited += new EventHandler(helpProcess_Exited);
-					helpProcess.Start();
-					// Set only after Start succeeds. A failed start is logged, rethrown, and
-					// leaves the flag false.
-					helpOpened = true;
+					// Set from what Start returns: false when a running viewer took the document and
+					// no process was started. A failed start is logged, rethrown, and leaves the
+					// flag false.
+					helpOpened = helpProcess.Start();
 				}
 				else
 				{

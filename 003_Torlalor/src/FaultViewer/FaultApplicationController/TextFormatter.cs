@@ -782,6 +782,14 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                                 index++;
                             }
 
+                            // A word longer than a whole line goes on a line of its own.
+                            if (descripitonCount == 0 && index < discriptionWords.Length)
+                            {
+                                temp = discriptionWords[index];
+                                descripitonCount = temp.Length;
+                                index++;
+                            }
+
                             // Every wrapped line is padded with spaces out to wrapLength.
                             for (int count = 0; count < wrapLength - descripitonCount; count++)
                             {

@@ -108,9 +108,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 				textRect.Y = textPoint.Y;
 				if (textRect.Height > 0 && textRect.Width > 0)
 				{
-					Font f = new Font(FontFamily.GenericSansSerif,10F,FontStyle.Bold);
-					e.Graphics.DrawString(LocaleManager.GetString(ResourceKey.FvReset), f,brush, textRect);
+					using (Font f = new Font(FontFamily.GenericSansSerif,10F,FontStyle.Bold))
+					{
+						e.Graphics.DrawString(LocaleManager.GetString(ResourceKey.FvReset), f,brush, textRect);
+					}
 				}
+				brush.Dispose();
 			}
 		}
   

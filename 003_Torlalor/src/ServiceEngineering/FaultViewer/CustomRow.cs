@@ -46,7 +46,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			using ( SolidBrush Brush = new SolidBrush(Color.Black))
 			{                            
 				Rectangle rect = e.DisplayRectangle;     
-				  e.Graphics.FillRectangle ( Brush, rect.Left, rect.Bottom, rect.Width, rect.Bottom)  ;
+				  e.Graphics.FillRectangle ( Brush, rect.Left, rect.Bottom, rect.Width, myBorder.Bottom)  ;
 			}
 			  
 		}

@@ -37,6 +37,14 @@ namespace Torlalor.ServiceEngineering.FaultViewer
         private UInt32 activeFaults = 0;
         private UInt32 inactiveFaults = 0;
         /// <summary>
+        /// Serialises fault updates, which may arrive on several threads.
+        /// </summary>
+        private object mylock = new object();
+        /// <summary>
+        /// The font of the OC and Text cells, shared by every row.
+        /// </summary>
+        private System.Drawing.Font cellFont = new System.Drawing.Font( System.Drawing.FontFamily.GenericSansSerif, gridFontSize );
+        /// <summary>
         /// An address not in this list gets the generic unknown image instead of a lookup of
         /// "ImageAddress" plus the address.
         /// </summary>
@@ -167,8 +175,6 @@ namespace Torlalor.ServiceEngineering.FaultViewer
                 // later updates with no inactive faults.
                 flagInactiveFault = true;
             }
-            object mylock = new object();
-
             lock (mylock)
             {
                 //First remove device from the list
@@ -252,9 +258,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
                     grid.DataRows[row].BeginEdit();
                     ButtonDataCell cell = (ButtonDataCell)grid.DataRows[row].Cells["ResetButton"];
 						ButtonInfo info = (ButtonInfo)cell.Value;
-						// Fault rows share the single disabledButton object, so enabling it
-						// through one fault row enables it for every fault row that holds it.
-						info.Enable = true;
+						// Fault rows share the single disabledButton object, which stays disabled;
+						// only the device's own button is enabled.
+						if (info != disabledButton)
+						{
+							info.Enable = true;
+						}
 
                     cell.Invalidate();
                     grid.DataRows[row].EndEdit();
@@ -594,12 +603,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			GetCell( ColumnName.DeviceImage ).MouseLeave += new EventHandler( OnFaultStatusDescriptionLeaveEventHandler );
 
 			GetCell( ColumnName.OC ).Value = sRowInfo.occurrenceCount;
-			GetCell( ColumnName.OC ).Font = new System.Drawing.Font( System.Drawing.FontFamily.GenericSansSerif, gridFontSize );
+			GetCell( ColumnName.OC ).Font = cellFont;
 			GetCell( ColumnName.OC ).MouseEnter += new EventHandler( OnOCMouseOverEventHandler );
 			GetCell( ColumnName.OC ).MouseLeave += new EventHandler( OnFaultViewMouseLeaveEventHandler );
 
 			GetCell( ColumnName.Text ).Value = sRowInfo.text;
-			GetCell( ColumnName.Text ).Font = new System.Drawing.Font( System.Drawing.FontFamily.GenericSansSerif, gridFontSize);
+			GetCell( ColumnName.Text ).Font = cellFont;
 			GetCell( ColumnName.Text ).MouseEnter += new EventHandler( OnDescriptionMouseOverEventHandler );
 			GetCell( ColumnName.Text ).MouseLeave += new EventHandler( OnFaultViewMouseLeaveEventHandler );
 
@@ -872,8 +881,8 @@ namespace Torlalor.ServiceEngineering.FaultViewer
             }
             catch (MissingManifestResourceException)
             {
-                // A missing resource set also falls back to the unknown image.
-                return ResizeBitmap((Bitmap)resMan.GetObject("ImageAddressUnknown"), imageSizeX, imageSizeY);
+                // A missing resource set has no unknown image either, so the row shows none.
+                return null;
             }
 		}
 

@@ -84,31 +84,25 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 				// reply. Such units are reported at timeout with no make, model or serial number.
 				if (!this.pendingDevices.ContainsKey(address) && (this.detectedAddresses.BinarySearch(address) < 0)) {
 
-					lock(this.pendingDevices){
-						this.pendingDevices[address] = new Device(NetworkProtocol.J1708);
-						this.pendingDevices[address].Address = (uint)address;
-					}
+					this.pendingDevices[address] = new Device(NetworkProtocol.J1708);
+					this.pendingDevices[address].Address = (uint)address;
 				}
 
 				// Only a reply whose first data byte matches the PID requested in DetectDevices
 				// carries the identity fields.
 				if (this.pendingDevices.ContainsKey(address) && (eventArgs.Packet.Data.Length > 0) && (eventArgs.Packet.Data[0] == 243)) {
 
-					lock (this.pendingDevices) {
-						this.pendingDevices[address].Make = getMake(eventArgs.Packet.Data);
-						this.pendingDevices[address].Model = getModel(eventArgs.Packet.Data);
-						this.pendingDevices[address].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
-					}
+					this.pendingDevices[address].Make = getMake(eventArgs.Packet.Data);
+					this.pendingDevices[address].Model = getModel(eventArgs.Packet.Data);
+					this.pendingDevices[address].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
 
 					if (DeviceDetectedEvent != null) {
 						this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs(this.pendingDevices[address]));
 					}
 
-					lock (this.pendingDevices) {
-						// Moving the address into detectedAddresses stops later replies from the same
-						// unit being reported again.
-						this.pendingDevices.Remove(address);
-					}
+					// Moving the address into detectedAddresses stops later replies from the same
+					// unit being reported again.
+					this.pendingDevices.Remove(address);
 					this.detectedAddresses.Add(address);
 					// Kept sorted because the check above uses BinarySearch.
 					this.detectedAddresses.Sort();

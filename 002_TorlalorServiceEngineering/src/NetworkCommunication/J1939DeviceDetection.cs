@@ -138,32 +138,23 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                     // below is followed by Sort.
                     if (!pendingDevices.ContainsKey(source) && detectedAddresses.BinarySearch(source) < 0)
                     {
-                        lock (pendingDevices)
-                        {
-                            pendingDevices[source] = new Device(NetworkProtocol.J1939);
-                            pendingDevices[source].Address = source;
-                            Utils.Log(LogCategory.Threshold, "Device found: Address:{0} Packet:{1}", source, eventArgs.Packet);
-                        }
+                        pendingDevices[source] = new Device(NetworkProtocol.J1939);
+                        pendingDevices[source].Address = source;
+                        Utils.Log(LogCategory.Threshold, "Device found: Address:{0} Packet:{1}", source, eventArgs.Packet);
                     }
                     // PGN 65259 carries the make, model and serial number. Once it arrives, the unit
                     // is reported and moved from pending to detected, so later packets from it are
                     // ignored.
                     if (pendingDevices.ContainsKey(source) && eventArgs.Packet.Pgn == 65259u)
                     {
-                        lock (pendingDevices)
-                        {
-                            pendingDevices[source].Make = getMake(eventArgs.Packet.Data);
-                            pendingDevices[source].Model = getModel(eventArgs.Packet.Data);
-                            pendingDevices[source].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
-                        }
+                        pendingDevices[source].Make = getMake(eventArgs.Packet.Data);
+                        pendingDevices[source].Model = getModel(eventArgs.Packet.Data);
+                        pendingDevices[source].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
 
                         if (this.DeviceDetectedEvent != null)
                             this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs((Device)pendingDevices[source]));
 
-                        lock (pendingDevices)
-                        {
-                            pendingDevices.Remove(source);
-                        }
+                        pendingDevices.Remove(source);
                         detectedAddresses.Add(source);
                         detectedAddresses.Sort();
                     }

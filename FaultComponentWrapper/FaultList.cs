@@ -27,7 +27,7 @@ namespace FaultComponentWrapper
         /// </summary>
         public virtual int GetFaultCount()
         {
-            return (faultList.Count);
+            return faultList.Count;
         }
         public virtual IFault GetFault(int dtcIndex)
         {

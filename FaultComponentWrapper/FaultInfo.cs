@@ -28,7 +28,7 @@ namespace FaultComponentWrapper
         /// </summary>
         unsafe public virtual  pfc.IPFCFaultInfo* GetPFCFaultInfo()
         {
-            return (faultInfo);
+            return faultInfo;
         }
         public virtual unsafe FCLampStatus GetLampStatus(FCLampType lampType)
         {

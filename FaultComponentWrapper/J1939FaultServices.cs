@@ -10,11 +10,11 @@ namespace FaultComponentWrapper
         unsafe private pfc.IPFCFaultServices* pfcFaultServices ;
         unsafe private pcl.PCLConnection * connection;
         private IFaultStatusMonitor faultStatusMonitor;
-        public unsafe J1939FaultServices(System.IntPtr intptrPclconn,
+        public unsafe J1939FaultServices(System.IntPtr pclConnection,
             pfc.IPFCFaultServices* faultServices)
 		{
             pfcFaultServices = faultServices;
-            connection = (pcl.PCLConnection*)intptrPclconn.ToPointer();
+            connection = (pcl.PCLConnection*)pclConnection.ToPointer();
         }
         public virtual unsafe void StartFaultStatusMonitoring(IFaultStatusMonitor responseHandler)
         {

@@ -1,6 +1,6 @@
 /* STAND-IN for the Windows kernel32 entries the code calls (see the README): library loading over
- * dlopen/dlsym and the INI profile functions. Mono maps Kernel32.dll here through the 002
- * assembly's dll.config. */
+ * dlopen/dlsym and the INI profile functions. Mono maps Kernel32.dll here through the
+ * TorlalorServiceEngineering assembly's dll.config. */
 #define _GNU_SOURCE
 #include <ctype.h>
 #include <dlfcn.h>

@@ -235,7 +235,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         {
             get
             {
-                return (uint)rxStream[sectionSizeOffset];
+                return rxStream[sectionSizeOffset];
             }
         }
 
@@ -254,7 +254,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                 // Only section 0 holds the message size byte.
                 if (SectionNumber == 0)
                 {
-                    return (uint)rxStream[messageSizeOffset];
+                    return rxStream[messageSizeOffset];
                 }
                 else
                 {

@@ -97,7 +97,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             foreach ( string dev in deviceSplit )
             {
                 // A missing DeviceID key gives 0.
-                uint   id           = this.reader.GetInt   ( "DeviceID"         , "DeviceInformation" + dev, (uint)0, iniFilePath );
+                uint   id           = this.reader.GetInt   ( "DeviceID"         , "DeviceInformation" + dev, 0, iniFilePath );
                 string name         = this.reader.GetString( "DeviceName"       , "DeviceInformation" + dev, ""     , iniFilePath );
                 string descr        = this.reader.GetString( "DeviceDescription", "DeviceInformation" + dev, ""     , iniFilePath );
                 var protocols       = new List<NetworkProtocol>( );

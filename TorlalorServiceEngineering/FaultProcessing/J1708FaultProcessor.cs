@@ -663,7 +663,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 			// That cap always leaves index + 1 in range for a two-byte entry. Example: Data = {C2,
 			// 4, 6E, 05, 6E, 85} gives endIndex = min(4, 4) = 4. An array shorter than two bytes
 			// gives -1, so no entries are read.
-			endIndex = (data.Length > messageLengthIndex) ? Math.Min((int)data[messageLengthIndex], data.Length - 2) : -1;
+			endIndex = (data.Length > messageLengthIndex) ? Math.Min(data[messageLengthIndex], data.Length - 2) : -1;
 
 			int index;
 			index = originalPidIndex;
@@ -685,7 +685,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 				
 				// When the 0x20 bit is set, the raw PID byte is kept. Otherwise 256 is added.
 				// Example: PID 0x6E (110) with status 0x05 gives Source 366.
-				fault.Source = (uint)(((data[index + 1] & extendedPidMask) == extendedPidMask) ? data[index] : data[index] + extendedPidIncrementer);
+				fault.Source = ((data[index + 1] & extendedPidMask) == extendedPidMask) ? data[index] : data[index] + extendedPidIncrementer;
 				fault.SourceType = ((data[index + 1] & diagnosticCodeTypeMask) == diagnosticCodeTypeMask) ? FaultSource.Sid : FaultSource.Pid;
 				// A clear 0x40 bit means active. A set bit means inactive.
 				fault.IsActive = ((data[index + 1] & faultStatusMask) == activeFault);
@@ -727,9 +727,9 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 			// Each lamp is a two-bit field in Data[1] that indexes the lampStatus table (0 Off, 1
 			// On, 2 Error, 3 NotAvailable). Example: 0x19 gives red = 1 (On), amber = 0x08 >> 2 =
 			// 2 (Error), protect = 0x10 >> 4 = 1 (On).
-			lampStatus[LampType.RedStopLamp] = this.lampStatus[(uint)((Data[1] & redStopLampMask))];
-			lampStatus[LampType.AmberWarningLamp] = this.lampStatus[(uint)((Data[1] & amberWarningLampMask) >> amberWarningLampShift)];
-			lampStatus[LampType.ProtectLamp] = this.lampStatus[(uint)((Data[1] & protectLampMask) >> protectLampShift)];
+			lampStatus[LampType.RedStopLamp] = this.lampStatus[Data[1] & redStopLampMask];
+			lampStatus[LampType.AmberWarningLamp] = this.lampStatus[(Data[1] & amberWarningLampMask) >> amberWarningLampShift];
+			lampStatus[LampType.ProtectLamp] = this.lampStatus[(Data[1] & protectLampMask) >> protectLampShift];
 
             Utils.Log(LogCategory.FaultModel, "[End] - J1708 ParsePacket, Thread ID = {0}",
                                             Thread.CurrentThread.ManagedThreadId.ToString());
@@ -741,7 +741,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             uint deviceAddress = packet.MID;
             // Each bit is 0.5 mph. Example: Data[1] = 80 gives 40 mph. The event wakes Reset,
             // which waits on it.
-            double speed = (double)(Data[1]) * mphBitResolutionVehicleSpeed;
+            double speed = Data[1] * mphBitResolutionVehicleSpeed;
 
             this.vehicleSpeed[deviceAddress] = speed;
             this.vehicleSpeedPacketParsingEvent.Set();
@@ -751,23 +751,22 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         {
             byte[] Data = packet.Data;
             uint deviceAddress = packet.MID;
-            short Mask = 0xFF;
-            uint Mask1 = 0xFF00;
+            short lowByteMask = 0xFF;
+            uint highByteMask = 0xFF00;
             // The next lines combine two bytes as low = Data[1], high = Data[2]. (Data[2] << 8 |
             // 0xFF) & (Data[1] | 0xFF00) equals (Data[2] << 8) | Data[1]. Example: Data[1] = 0x40,
             // Data[2] = 0x1F gives 0x1F40 = 8000, and 8000 * 0.25 = 2000 rpm.
-            short value = Data[2];
-            byte shift = 0x08;
+            short highByte = Data[2];
+            byte byteShift = 0x08;
             
-            value <<= shift;
-            value |= Mask;
-            short temp = Data[1];
+            highByte <<= byteShift;
+            highByte |= lowByteMask;
+            short lowByte = Data[1];
                
-            uint temp1 = (uint)(temp);
-            uint temp2 = temp1 | Mask1;
+            uint lowByteWithMask = (uint)lowByte | highByteMask;
 
-            ushort temp3 = (ushort)(value & temp2);
-            double rpm = (double)temp3 * rpmBitResolutionEngineSpeed;
+            ushort rawValue = (ushort)(highByte & lowByteWithMask);
+            double rpm = rawValue * rpmBitResolutionEngineSpeed;
 
             this.engineSpeed[deviceAddress] = rpm;
             this.engineSpeedPacketParsingEvent.Set();
@@ -1071,7 +1070,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
 			packet.MID = destinationAddress;
 			packet.Priority = requestPidPriority;
 			// A request is the request PID 0x00 followed by the single PID being asked for.
-			packet.Data = new byte[]{(byte)pidRequest, (byte)(pid)};
+			packet.Data = new byte[]{(byte)pidRequest, (byte)pid};
 			network.Write(packet);
 
             Utils.Log(LogCategory.FaultProcessor, "[End] - J1708 SendRequest, Thread ID = {0} , packet send = {1}",

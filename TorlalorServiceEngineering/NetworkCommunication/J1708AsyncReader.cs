@@ -62,7 +62,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         /// <summary>
         /// List of all packets that we read.
         /// </summary>
-        private List<byte[]> orignalMessage = new List<byte[]>(initialPacketCapacity);
+        private List<byte[]> originalMessage = new List<byte[]>(initialPacketCapacity);
         #endregion
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             packet.MID = lastPacket.MID;
             // The size is written into the data as a single byte, so only its low 8 bits survive
             // the cast.
-            UInt32 size = (uint)multisectionPackets[0].PacketedMessageSize;
+            UInt32 size = multisectionPackets[0].PacketedMessageSize;
 
             // Two bytes go before the payload: the PID, then the size. A size of 10 gives a
             // 12-byte array with the payload starting at index 2.
@@ -311,9 +311,9 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                     // They are kept only while the dump is logged.
                     if (Utils.IsDefined(LogCategory.FaultModel_NetworkCommunication_J1708_AsyncReader_PacketDump))
                     {
-                        lock (orignalMessage)
+                        lock (originalMessage)
                         {
-                            orignalMessage.Add(data);
+                            originalMessage.Add(data);
                             packets.Add(spacket);
                         }
                     }
@@ -383,11 +383,11 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             {
                 this.reading = false;   // Stop the loop.
                 // The dump runs before the lists are cleared, because it reads them.
-                lock (orignalMessage)
+                lock (originalMessage)
                 {
                     dumpPackets();
                     packets.Clear();        // Clear list of packets
-                    orignalMessage.Clear();        // Clear list of packets
+                    originalMessage.Clear();        // Clear list of packets
                 }
             }
         }
@@ -400,7 +400,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
 
                 for (int i = 0; i < packets.Count; i++)
                 {
-                    Utils.Log(LogCategory.FaultModel_NetworkCommunication_J1708, "Packet: {0} Original bytes: {1}", packets[i], getDataString(orignalMessage[i]));
+                    Utils.Log(LogCategory.FaultModel_NetworkCommunication_J1708, "Packet: {0} Original bytes: {1}", packets[i], getDataString(originalMessage[i]));
                 }
             }
         }

@@ -23,13 +23,13 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         /// </summary>
         enum Offset {
             Timestamp = 0,
-            Echo = Timestamp + (int)Size.Timestamp,
+            Echo = Timestamp + Size.Timestamp,
             /// <summary>
             /// Echo layout: timestamp 0..3, echo flag 4, PGN 5..7, priority 8, source 9,
             /// destination 10, data from 11.
             /// </summary>
             Pgn = Echo + sizeof(byte),
-            Priority = Pgn + (int)Size.Pgn,
+            Priority = Pgn + Size.Pgn,
             SourceAddress = Priority + sizeof(byte),
             DestinationAddress = SourceAddress + sizeof(byte),
             Data = DestinationAddress + sizeof(byte),
@@ -156,7 +156,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         }
 
         private List<IJ1939Packet> packets = new List<IJ1939Packet>(initialPacketCapacity);
-        private List<byte[]> orignalMessage = new List<byte[]>(initialPacketCapacity);
+        private List<byte[]> originalMessage = new List<byte[]>(initialPacketCapacity);
         /// <summary>
         /// Guarded by readingLock because the pool thread polls it while other threads call Stop.
         /// </summary>
@@ -193,8 +193,8 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
                     // Raw bytes are kept in step with parsed packets, under one lock, so the dump
                     // can pair them by index; they are kept only while the dump is logged.
                     if (Utils.IsDefined(LogCategory.FaultModel_NetworkCommunication_J1939_AsyncReader_PacketDump)) {
-                        lock (this.orignalMessage) {
-                            this.orignalMessage.Add(stream);
+                        lock (this.originalMessage) {
+                            this.originalMessage.Add(stream);
                             this.packets.Add(packet);
                         }
                     }
@@ -234,10 +234,10 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             if (this.reading) {
                 this.reading = false;
                 // Dumped before clearing, since Clear throws the buffered packets away.
-                lock (this.orignalMessage) {
+                lock (this.originalMessage) {
                     this.dumpPackets();
                     this.packets.Clear();
-                    this.orignalMessage.Clear();
+                    this.originalMessage.Clear();
                 }
             }
         }
@@ -249,7 +249,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             if (Utils.IsDefined(LogCategory.FaultModel_NetworkCommunication_J1939_AsyncReader_PacketDump)) {
                 Utils.Log(LogCategory.FaultModel_NetworkCommunication_J1939, "Total: {0} packets received.", packets.Count);
                 for (int i = 0; i < packets.Count; i++) {
-                    Utils.Log(LogCategory.FaultModel_NetworkCommunication_J1939_AsyncReader_PacketDump, "Packet: {0} Original bytes: {1}", packets[i], getDataString(this.orignalMessage[i]));
+                    Utils.Log(LogCategory.FaultModel_NetworkCommunication_J1939_AsyncReader_PacketDump, "Packet: {0} Original bytes: {1}", packets[i], getDataString(this.originalMessage[i]));
                 }
             }
         }

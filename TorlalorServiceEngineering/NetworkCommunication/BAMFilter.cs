@@ -53,7 +53,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             {
                 // A global 0xEC frame with control bit 0x20 starts a new session and throws away
                 // any earlier one.
-                if (packet.Pgn == J1939Network.PgnConnectionManagement && packet.DestinationAddress == 0xFF && (packet.Data[ControlBytePosition] & BAMControlByte) != 0)
+                if (packet.Pgn == J1939Network.PgnConnectionManagement && packet.DestinationAddress == J1939Network.GlobalDestinationAddress && (packet.Data[ControlBytePosition] & BAMControlByte) != 0)
                 {
                     State = BuildState.Starting;
                     if (packet.Data.Length >= J1939FrameLength)
@@ -69,7 +69,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                         acceptFrame = false;
                     }
                 }
-                else if (packet.Pgn == J1939Network.PgnTransportData && packet.DestinationAddress == 0xFF)
+                else if (packet.Pgn == J1939Network.PgnTransportData && packet.DestinationAddress == J1939Network.GlobalDestinationAddress)
                 {
                     State = BuildState.Building;
                     // The next frame number must be one more than the last; a repeated number is
@@ -151,15 +151,15 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             // gives 0xFE00.
             message.Pgn |= (uint)bamHeader.Data[PGNStartPosition + 2] << 16;
             message.Pgn |= (uint)bamHeader.Data[PGNStartPosition + 1] << 8;
-            message.Pgn |= (uint)bamHeader.Data[PGNStartPosition];
+            message.Pgn |= bamHeader.Data[PGNStartPosition];
 
             // set up bam session
             bamInfo = new BAMInfo();
 
             //set Packeted data size depending on endianness
             bamInfo.Size |= (uint)bamHeader.Data[LengthStartPosition + 1] << 8;
-            bamInfo.Size |= (uint)bamHeader.Data[LengthStartPosition];
-            bamInfo.FrameCount = (uint)bamHeader.Data[FrameCountByte];
+            bamInfo.Size |= bamHeader.Data[LengthStartPosition];
+            bamInfo.FrameCount = bamHeader.Data[FrameCountByte];
             message.Data = new byte[bamInfo.Size];
         }
 

@@ -45,7 +45,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 				DetectionStartEvent(network, new EventArgs());
 			}
 			network.sendPidRequest(243);
-			timer.Interval = (double)timeout;
+			timer.Interval = timeout;
 			// Fires once. OnTimeOut runs on a thread-pool thread.
 			timer.AutoReset = false;
 			timer.Start();
@@ -85,7 +85,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
 				if (!this.pendingDevices.ContainsKey(address) && (this.detectedAddresses.BinarySearch(address) < 0)) {
 
 					this.pendingDevices[address] = new Device(NetworkProtocol.J1708);
-					this.pendingDevices[address].Address = (uint)address;
+					this.pendingDevices[address].Address = address;
 				}
 
 				// Only a reply whose first data byte matches the PID requested in DetectDevices

@@ -372,7 +372,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             new public UInt32 ErrorCode
             {
                 get { return errorCode; }
-                protected set { errorCode = (UInt32)value; }
+                protected set { errorCode = value; }
             }
             /// <summary>
             /// Gets a string representation of the error code.
@@ -1171,7 +1171,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
             {
                 // This is the total client count. The per-protocol counts are in byte 3 for J1939
                 // and byte 5 for J1708.
-                get { return (UInt32)(buffer[1]); }
+                get { return buffer[1]; }
             }
             /// <summary>
             /// Structure to retain the J1939 and J1708 status.
@@ -1235,7 +1235,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                 {
                     // The client count is the byte after the flags: buffer[3] for J1939 and
                     // buffer[5] for J1708.
-                    get { return (UInt32)(buffer[1 + offset]); }
+                    get { return buffer[1 + offset]; }
                 }
             }
             /// <summary>
@@ -1284,7 +1284,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                 /// </summary>
                 public UInt32 NumClients
                 {
-                    get { return (UInt32)(buffer[1 + offset]); }
+                    get { return buffer[1 + offset]; }
                 }
             }
         }
@@ -1790,15 +1790,14 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
         /// <returns></returns>
         public VersionInfo ReadVersion()
         {
-            Byte[] dllMajorrVersion = new Byte[1];
+            Byte[] dllMajorVersion = new Byte[1];
             Byte[] dllMinorVersion = new Byte[1];
             Byte[] apiMajorVersion = new Byte[1];
             Byte[] apiMinorVersion = new Byte[1];
-            driver.ReadVersion(dllMajorrVersion, dllMinorVersion, apiMajorVersion, apiMinorVersion);
+            driver.ReadVersion(dllMajorVersion, dllMinorVersion, apiMajorVersion, apiMinorVersion);
             // Each byte becomes the character with that code. A byte 0x33 gives "3", while a byte
             // 3 gives the control character U+0003.
-            VersionInfo Info = new VersionInfo(((char)dllMajorrVersion[0]).ToString(), ((char)dllMinorVersion[0]).ToString(), ((char)apiMajorVersion[0]).ToString(), ((char)apiMinorVersion[0]).ToString());
-            return Info;
+            return new VersionInfo(((char)dllMajorVersion[0]).ToString(), ((char)dllMinorVersion[0]).ToString(), ((char)apiMajorVersion[0]).ToString(), ((char)apiMinorVersion[0]).ToString());
         }
         /// <summary>
         /// 

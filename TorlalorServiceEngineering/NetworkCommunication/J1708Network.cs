@@ -23,7 +23,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
         /// Client IDs above this are treated as "not connected"; uint.MaxValue is the sentinel
         /// stored whenever no client is open, so cleanUpOpenCall skips the disconnect.
         /// </summary>
-        private const uint maxClientID = (uint)127;
+        private const uint maxClientID = 127;
         private RP1210A _communicator;
         private J1708DeviceDetection _detector;
         private J1708AsyncReader _reader;
@@ -80,8 +80,8 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             /// <summary>
             /// Field offsets derive from sizes: Priority at 0, Mid at 1, Data at 2.
             /// </summary>
-            Mid = Priority + (int)Size.Priority,
-            Data = Mid + (int)Size.Mid
+            Mid = Priority + Size.Priority,
+            Data = Mid + Size.Mid
         }
         /// <summary>
         /// Represents the sizes of fields in a J1708 Packet
@@ -617,11 +617,11 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             // page-1 extension byte 0xFF first, and only the low byte of pid is sent, e.g. 0x1F3
             // becomes { 0, 0xFF, 0xF3 }.
             if (pid < pidPage1Extension) {
-                request.Data = new byte[] { 0, (byte)pid };
+                request.Data = new byte[] { (byte)pidRequest, (byte)pid };
             }
             else
             {
-                request.Data = new byte[] { 0, 0xFF, (byte)pid };
+                request.Data = new byte[] { (byte)pidRequest, (byte)pidPage1Extension, (byte)pid };
             }
             this.Write(request);
         }
@@ -636,11 +636,11 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
             request.Priority = DefaultPriority;
             if (pid < pidPage1Extension)
             {
-                request.Data = new byte[] { 0, (byte)pid };
+                request.Data = new byte[] { (byte)pidRequest, (byte)pid };
             }
             else
             {
-                request.Data = new byte[] { 0, 0xFF, (byte)pid };
+                request.Data = new byte[] { (byte)pidRequest, (byte)pidPage1Extension, (byte)pid };
             }
             this.internalWrite(request);
         }
@@ -821,7 +821,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication {
                 if (_reader == null) {
                     // The reader captures the clientId current at creation; Close nulls it so a
                     // reopen gets the new ID.
-                    _reader = new J1708AsyncReader(this.communicator, this.clientId, (IJ1708Network)this);
+                    _reader = new J1708AsyncReader(this.communicator, this.clientId, this);
                 }
                 return _reader;
             }

@@ -447,7 +447,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             NetComm.IDevice deviceDetails = null;
             lock ( faultDataLock )
             {
-                deviceFaults = (IFaults)((ICloneable)faultSystem[device.Address].Faults).Clone();
+                deviceFaults = (IFaults)faultSystem[device.Address].Faults.Clone();
                 deviceDetails = faultSystem[device.Address].Device;
             }
             RaiseFaultUpdateEvent(deviceDetails, deviceFaults);
@@ -1103,7 +1103,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                     {
                         // A clone is raised instead of the stored object, so listeners never see
                         // later updates made under faultDataLock.
-                        deviceFaults = (IFaults)((ICloneable)faultSystem[packet.SourceAddress].Faults).Clone();
+                        deviceFaults = (IFaults)faultSystem[packet.SourceAddress].Faults.Clone();
                         deviceDetails = faultSystem[packet.SourceAddress].Device;
                     }
                     RaiseFaultUpdateEvent(deviceDetails, deviceFaults);
@@ -1130,7 +1130,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             NetComm.IDevice deviceDetails = null;
             lock ( faultDataLock )
             {
-                deviceFaults = (IFaults)((ICloneable)faultSystem[packet.SourceAddress].Faults).Clone();
+                deviceFaults = (IFaults)faultSystem[packet.SourceAddress].Faults.Clone();
                 deviceDetails = faultSystem[packet.SourceAddress].Device;
             }
             RaiseFaultUpdateEvent(deviceDetails, deviceFaults);
@@ -1140,20 +1140,20 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         {
             byte[] data = packet.Data;
 
-            short convert = 0xFF;
-            uint convert1 = 0xFF00;
+            short lowByteMask = 0xFF;
+            uint highByteMask = 0xFF00;
             // This takes engine speed from little-endian data bytes 3..4. The OR with 0xFF and the
             // AND with 0xFF00|low byte together rebuild (high<<8)|low, an unsigned value.
-            short revData3 = data[4];
-            byte number4Shift = shiftSpnSecondByte;
-            short revData2 = data[3];
-            revData3 <<= number4Shift;
-            revData3 |= convert;
-            uint convert2 = (uint)revData2 | convert1;
-            ushort data2 = (ushort)(revData3 & convert2);
+            short highByte = data[4];
+            byte byteShift = shiftSpnSecondByte;
+            short lowByte = data[3];
+            highByte <<= byteShift;
+            highByte |= lowByteMask;
+            uint lowByteWithMask = (uint)lowByte | highByteMask;
+            ushort rawValue = (ushort)(highByte & lowByteWithMask);
             // The scale is 0.125 rpm per bit. For example, a raw value of 0x1900 (6400) gives 800
             // rpm.
-            double engSpeed = data2 * rpmPerBitGainEngineSpeed;
+            double engSpeed = rawValue * rpmPerBitGainEngineSpeed;
             this.engineSpeed[packet.SourceAddress] = engSpeed;
             this.engineSpeedPacketParsingEvent.Set();
         }
@@ -1162,20 +1162,20 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         {
             byte[] data = packet.Data;
 
-            short convert = 0xFF;
-            uint convert1 = 0xFF00;
+            short lowByteMask = 0xFF;
+            uint highByteMask = 0xFF00;
             // Vehicle speed uses the same byte combination as engine speed, but from data bytes
             // 1..2.
-            short revData3 = data[2];
-            byte number4Shift = shiftSpnSecondByte;
-            short revData2 = data[1];
-            revData3 <<= number4Shift;
-            revData3 |= convert;
-            uint convert2 = (uint)revData2 | convert1;
-            ushort data2 = (ushort)(revData3 & convert2);
+            short highByte = data[2];
+            byte byteShift = shiftSpnSecondByte;
+            short lowByte = data[1];
+            highByte <<= byteShift;
+            highByte |= lowByteMask;
+            uint lowByteWithMask = (uint)lowByte | highByteMask;
+            ushort rawValue = (ushort)(highByte & lowByteWithMask);
             // The scale is 1/256 km/h per bit. For example, a raw value of 0x1900 (6400) gives 25
             // km/h.
-            double vehicleSpd = data2 * kphPerBitGainVehicleSpeed;
+            double vehicleSpd = rawValue * kphPerBitGainVehicleSpeed;
             this.vehicleSpeed[packet.SourceAddress] = vehicleSpd;
             this.vehicleSpeedPacketParsingEvent.Set();
         }

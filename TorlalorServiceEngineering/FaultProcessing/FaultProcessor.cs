@@ -194,7 +194,7 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
                     {
                         // Returns a clone, so sorting it here and any changes by the caller leave
                         // the stored faults untouched.
-                        faults = (IFaults)((ICloneable)(faultSystem[device.Address].Faults)).Clone();
+                        faults = (IFaults)faultSystem[device.Address].Faults.Clone();
                         // Sorting relies on IFault's comparison, which can raise
                         // FaultSourceMismatchException; that case is logged and rethrown as a
                         // FaultModelException.
@@ -511,8 +511,8 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
             {
                 if (faultSystem.ContainsKey(device.Address))
                 {
-                    // SeperateFaults enumerates faults, so a null array throws here.
-                    SeperateFaults(faults, out activeFaults, out inactiveFaults);
+                    // SeparateFaults enumerates faults, so a null array throws here.
+                    SeparateFaults(faults, out activeFaults, out inactiveFaults);
                     if (faultSystem[device.Address].Faults == null)
                     {
                         faultSystem[device.Address].Faults = new Faults(activeFaults, inactiveFaults, lampStatus);
@@ -588,10 +588,9 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         {
             IFault[] activeFaults, inactiveFaults;
             // divide the array into active and inactive faults
-            SeperateFaults(faults, out activeFaults, out inactiveFaults);
+            SeparateFaults(faults, out activeFaults, out inactiveFaults);
 
-            IFaults faultSystem = new Faults(activeFaults, inactiveFaults, lampStatus);
-            return faultSystem;
+            return new Faults(activeFaults, inactiveFaults, lampStatus);
         }
 
         /// <summary>
@@ -650,10 +649,10 @@ namespace Torlalor.ServiceEngineering.FaultProcessing
         /// <summary>
         /// Divides fault into active and inactive ones, retaining their order as in the original arrays.
         /// </summary>
-        /// <param name="faults">The fault array to be seperated.</param>
+        /// <param name="faults">The fault array to be separated.</param>
         /// <param name="activeFaults">The active faults extracted from the array.</param>
         /// <param name="inactiveFaults">The inactive faults extracted from the array.</param>
-        protected virtual void SeperateFaults(IFault[] faults, out IFault[] activeFaults, out IFault[] inactiveFaults)
+        protected virtual void SeparateFaults(IFault[] faults, out IFault[] activeFaults, out IFault[] inactiveFaults)
         {
             List<IFault> actFaults = new List<IFault>();
             List<IFault> inactFaults = new List<IFault>();

@@ -152,7 +152,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                         pendingDevices[source].SerialNumber = getSerialNumber(eventArgs.Packet.Data);
 
                         if (this.DeviceDetectedEvent != null)
-                            this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs((Device)pendingDevices[source]));
+                            this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs(pendingDevices[source]));
 
                         pendingDevices.Remove(source);
                         detectedAddresses.Add(source);
@@ -227,7 +227,7 @@ namespace Torlalor.ServiceEngineering.NetworkCommunication
                 foreach (uint address in pendingDevices.Keys)
                 {
                     if (this.DeviceDetectedEvent != null)
-                        this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs((Device)pendingDevices[address]));
+                        this.DeviceDetectedEvent(this.network, new DeviceDetectedEventArgs(pendingDevices[address]));
                 }
                 // The error is raised only when no unit answered at all.
                 if (pendingDevices.Count == 0 && detectedAddresses.Count == 0)

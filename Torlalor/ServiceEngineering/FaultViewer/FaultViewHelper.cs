@@ -39,7 +39,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
         /// <summary>
         /// Serialises fault updates, which may arrive on several threads.
         /// </summary>
-        private object mylock = new object();
+        private object gridRowsLock = new object();
         /// <summary>
         /// The font of the OC and Text cells, shared by every row.
         /// </summary>
@@ -155,7 +155,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
             //calculate total visible height
             foreach (DataRow row in grid.DataRows)
             {
-                row.Height = (int)row.GetFittedHeight(AutoHeightMode.Visible);
+                row.Height = row.GetFittedHeight(AutoHeightMode.Visible);
                 grid.Height += row.Height;
             }
         }
@@ -175,7 +175,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
                 // later updates with no inactive faults.
                 flagInactiveFault = true;
             }
-            lock (mylock)
+            lock (gridRowsLock)
             {
                 //First remove device from the list
                 int rowCount = grid.DataRows.Count;
@@ -185,11 +185,10 @@ namespace Torlalor.ServiceEngineering.FaultViewer
                 for (int gridRow = 0; gridRow < grid.DataRows.Count; )
                 {
                     Xceed.Grid.DataRow gridDataRow = grid.DataRows[gridRow];
-                    // Cells are read by position: 10 is the Address column and 11 the
-                    // ActiveInactive column in the columnInfo order, so reordering columnInfo
-                    // changes what these reads return.
-                    int address = Convert.ToInt32(gridDataRow.Cells[10].Value);
-                    int active = Convert.ToInt32(gridDataRow.Cells[11].Value);
+                    // Cells are read by the enum's integer value, as in GetCell, so reordering
+                    // columnInfo changes what these reads return.
+                    int address = Convert.ToInt32(gridDataRow.Cells[(int)ColumnName.Address].Value);
+                    int active = Convert.ToInt32(gridDataRow.Cells[(int)ColumnName.ActiveInactive].Value);
 
                     if (address == ea.Device.Address)
                     {
@@ -286,8 +285,6 @@ namespace Torlalor.ServiceEngineering.FaultViewer
             switch (protocol)
             {
 			case NetworkProtocol.J1939:
-				GetCell(ColumnName.ActiveInactive);
-
 				// ActiveInactive holds 2 for a device row, 1 for an active fault and 0 for an
 				// inactive fault; device rows show the address-and-name tooltip, fault rows the
 				// fault-code tooltip.
@@ -315,14 +312,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private void OnFaultViewMouseLeaveEventHandler( object sender, EventArgs e )
 		{
 			//Clear tool tip
-			toolTip.SetToolTip( grid, "".ToString( CultureInfo.CurrentCulture ) );
+			toolTip.SetToolTip( grid, "" );
 		}
 
 		private void OnFaultStatusDescriptionOverEventHandler( object sender, EventArgs e )
 		{
 			this.CurrentRow = ((DataCell)sender).ParentRow;
-
-			GetCell(ColumnName.ActiveInactive);
 
 			// A device row holds 2 here, so it matches neither branch and keeps whatever tooltip
 			// was already set.
@@ -339,14 +334,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private void OnFaultStatusDescriptionLeaveEventHandler( object sender, EventArgs e )
 		{
 			//Clear tool tip
-			toolTip.SetToolTip( grid, "".ToString( CultureInfo.CurrentCulture ) );
+			toolTip.SetToolTip( grid, "" );
 		}
 
 		private void OnLamp1MouseOverEventHandler( object sender, EventArgs e )
 		{
 			this.CurrentRow = ((DataCell)sender).ParentRow;
-
-			GetCell(ColumnName.ActiveInactive);
 
 			// Lamp tooltips appear only on device rows and only where a lamp image was placed,
 			// since Tag is set only alongside an image.
@@ -359,14 +352,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private void OnLamp1MouseLeaveEventHandler( object sender, EventArgs e )
 		{
 			//Clear tool tip
-			toolTip.SetToolTip( grid, "".ToString( CultureInfo.CurrentCulture ) );
+			toolTip.SetToolTip( grid, "" );
 		}
 
 		private void OnLamp2MouseOverEventHandler( object sender, EventArgs e )
 		{
 			this.CurrentRow = ((DataCell)sender).ParentRow;
-
-			GetCell(ColumnName.ActiveInactive);
 
 			if (uint.Parse(GetCell(ColumnName.ActiveInactive).Value + "") == 2 && GetCell(ColumnName.Lamp2).Tag != null)
 			{
@@ -377,14 +368,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private void OnLamp2MouseLeaveEventHandler( object sender, EventArgs e )
 		{
 			//Clear tool tip
-			toolTip.SetToolTip( grid, "".ToString( CultureInfo.CurrentCulture ) );
+			toolTip.SetToolTip( grid, "" );
 		}
 
 		private void OnLamp3MouseOverEventHandler( object sender, EventArgs e )
 		{
 			this.CurrentRow = ((DataCell)sender).ParentRow;
-
-			GetCell(ColumnName.ActiveInactive);
 
 			if (uint.Parse(GetCell(ColumnName.ActiveInactive).Value + "") == 2 && GetCell(ColumnName.Lamp3).Tag != null)
 			{
@@ -395,14 +384,12 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private void OnLamp3MouseLeaveEventHandler( object sender, EventArgs e )
 		{
 			//Clear tool tip
-			toolTip.SetToolTip( grid, "".ToString( CultureInfo.CurrentCulture ) );
+			toolTip.SetToolTip( grid, "" );
 		}
 
 		private void OnLamp4MouseOverEventHandler( object sender, EventArgs e )
 		{
 			this.CurrentRow = ((DataCell)sender).ParentRow;
-
-			GetCell(ColumnName.ActiveInactive);
 
 			if (uint.Parse(GetCell(ColumnName.ActiveInactive).Value + "") == 2 && GetCell(ColumnName.Lamp4).Tag != null)
 			{
@@ -413,7 +400,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private void OnLamp4MouseLeaveEventHandler( object sender, EventArgs e )
 		{
 			//Clear tool tip
-			toolTip.SetToolTip( grid, "".ToString( CultureInfo.CurrentCulture ) );
+			toolTip.SetToolTip( grid, "" );
 		}
 
 		private void OnOCMouseOverEventHandler( object sender, EventArgs e )
@@ -441,7 +428,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private void OnResetButtonLeaveEventHandler( object sender, EventArgs e )
 		{
 			//Clear tool tip
-			toolTip.SetToolTip( grid, "".ToString( CultureInfo.CurrentCulture ) );
+			toolTip.SetToolTip( grid, "" );
 		}
 
 		private Column CurrentColumn
@@ -513,7 +500,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 		private static Bitmap ResizeBitmap( Bitmap b, int nWidth, int nHeight )
 		{
 			Bitmap result = new Bitmap( nWidth, nHeight );
-			using ( Graphics g = Graphics.FromImage( (Image)result ) )
+			using ( Graphics g = Graphics.FromImage(result) )
 			{
 				g.DrawImage( b, 0, 0, nWidth, nHeight );
 			}
@@ -633,7 +620,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
             // Lamps are walked from the last index down and packed from Lamp4 leftward, so the lit
             // lamps sit right-aligned with no gaps; with only the amber and stop lamps lit, stop
             // goes in Lamp4 and amber in Lamp3.
-            for (Int16 i = (Int16)((Int16)sRowInfo.lamp.Length - (Int16)1); i >= 0; i--)
+            for (Int16 i = (Int16)((Int16)sRowInfo.lamp.Length - 1); i >= 0; i--)
             {
                 if (sRowInfo.lamp[i] != null)
                 {
@@ -679,7 +666,7 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			{
                 // Every row is refitted, not just the new one, so existing rows keep a height that
                 // suits their content.
-                row.Height = (int)row.GetFittedHeight(AutoHeightMode.Visible);
+                row.Height = row.GetFittedHeight(AutoHeightMode.Visible);
 
 			}
 
@@ -785,9 +772,9 @@ namespace Torlalor.ServiceEngineering.FaultViewer
 			                               device.Address, 
 			                               activeFaults, 
 			                               inactiveFaults, 
-			                               (uint)2, 
-			                               (uint)0,
-			                               (uint)0);
+			                               2, 
+			                               0,
+			                               0);
 
 			// The device row is added before its fault rows, so it sits above them.
 			AddNewRow( ecmInfo );

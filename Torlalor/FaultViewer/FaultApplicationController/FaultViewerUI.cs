@@ -77,7 +77,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
         /// is reset successfully on any of the devices, so he can clear all
         /// the viewers.
         /// </summary>
-        private bool resetSuccededForAtleastOneDevice;
+        private bool resetSucceededForAtLeastOneDevice;
 
         /// <summary>
         /// Dictionary to hold communication protocols which are still retrieving fault or resetting process.
@@ -1164,7 +1164,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
             else
             {
                 // We will check if need to remind users having finished resetting faults
-                this.resetSuccededForAtleastOneDevice = true;
+                this.resetSucceededForAtLeastOneDevice = true;
             }
         }
 
@@ -1307,7 +1307,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     }
 
                     // popup message notify users to turn off/on the keyswitch to let inactive faults effect
-                    if (this.resetSuccededForAtleastOneDevice == true)
+                    if (this.resetSucceededForAtLeastOneDevice == true)
                     {
                         // The key switch prompt comes after the failure boxes. It appears whenever
                         // at least one device reset succeeded, even if others failed. The flag is
@@ -1315,7 +1315,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         string fmReportTxt = LocaleManager.GetString(ResourceKey.FvTurnOffKeySwitch);
                         string fmCaption = LocaleManager.GetString(ResourceKey.FvKeySwitch);
                         ShowMessage(fmReportTxt, fmCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        this.resetSuccededForAtleastOneDevice = false;
+                        this.resetSucceededForAtLeastOneDevice = false;
                     }
 
                     UpdateUIControlsState(true, false, defaultCursor, true);
@@ -1651,8 +1651,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
             {
                 // Uses Invoke rather than BeginInvoke because the caller needs the result. A
                 // worker thread waits here until the UI thread has read the combos.
-                IVendorDevice result = (IVendorDevice)this.Invoke(new GetCurrentAdapterSelectionDelegate(GetCurrentAdapterSelection));
-                return result;
+                return (IVendorDevice)this.Invoke(new GetCurrentAdapterSelectionDelegate(GetCurrentAdapterSelection));
             }
             else
             {
@@ -1805,9 +1804,9 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 
                 StartFaultReading();
             }
-            catch (ValidateDriverInfoException vide)
+            catch (ValidateDriverInfoException driverInfoException)
             {
-                NetworkCommunicationUtils.Log(LogCategory.Error, vide);
+                NetworkCommunicationUtils.Log(LogCategory.Error, driverInfoException);
                 MessageBox.Show(LocaleManager.GetString(ResourceKey.FvDriverNotFound),
                     LocaleManager.GetString(ResourceKey.FvApplicationName), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Without a driver or device list, the application exits after the message.
@@ -1913,7 +1912,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
         {
             if (this.InvokeRequired)
             {
-                ShowMessageDelegate2 showMessage = new ShowMessageDelegate2(ShowMessage);
+                ShowMessageWithCaptionDelegate showMessage = new ShowMessageWithCaptionDelegate(ShowMessage);
                 this.Invoke(showMessage, new object[] { message, caption, buttons, icon });
             }
             else
@@ -2060,7 +2059,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
         /// Delegate to show any message pop up.
         /// Overloaded method when pass in four parameters
         /// </summary>
-        private delegate void ShowMessageDelegate2(string message, string caption, MessageBoxButtons buttons, MessageBoxIcon icon);
+        private delegate void ShowMessageWithCaptionDelegate(string message, string caption, MessageBoxButtons buttons, MessageBoxIcon icon);
 
         /// <summary>
         /// Updates configuration with the currently selected vendor and device.

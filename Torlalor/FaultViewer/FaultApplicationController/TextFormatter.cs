@@ -28,7 +28,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
         /// <summary>
         /// The column gap is four spaces. Padding widths elsewhere add this length to label widths.
         /// </summary>
-        private const string tabSeperator = "    "; // 4 blank spaces
+        private const string tabSeparator = "    "; // 4 blank spaces
         /// <summary>
         /// The report width in characters is used for the rules and for wrapping the error messages
         /// and fault descriptions.
@@ -108,7 +108,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
         private void MoveNextColumn(StringBuilder rowInfo, ResourceKey key, string data)
         {
             // Resource string length + tab string - data length 
-            int stringLength = LocaleManager.GetString(key).Length + tabSeperator.Length;
+            int stringLength = LocaleManager.GetString(key).Length + tabSeparator.Length;
 
             // The column width is the header label length plus the 4-space separator, less what
             // was just appended. For example, a 3-character label gives 7, so a 3-digit value gets
@@ -137,7 +137,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 
             // Application Version
             headerInfo.Append(LocaleManager.GetString(ResourceKey.FrApplicationVersion));
-            headerInfo.Append(tabSeperator);
+            headerInfo.Append(tabSeparator);
             headerInfo.AppendLine(LocaleManager.GetString(ResourceKey.FvVersion) + this.ApplicationVersion.ToString());
             
             // Date
@@ -150,7 +150,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 headerInfo.Append(blankSpace);    
             }
 
-            headerInfo.Append(tabSeperator);
+            headerInfo.Append(tabSeparator);
 
             // Last retrieval Date.
             headerInfo.AppendLine(string.Format(Thread.CurrentThread.CurrentCulture, dateFormat, this.faultModel.LastRetrievalDateTime).ToUpper());
@@ -163,7 +163,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 headerInfo.Append(blankSpace);
             }
 
-            headerInfo.Append(tabSeperator);
+            headerInfo.Append(tabSeparator);
 
             // Last retrieval Time.
             headerInfo.AppendLine(string.Format(Thread.CurrentThread.CurrentCulture, timeFormat, this.faultModel.LastRetrievalDateTime, TimeZone.CurrentTimeZone.StandardName));
@@ -207,8 +207,8 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FrLamps));
                     }
 
-                    this.streamData.Write(tabSeperator);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
+                    this.streamData.Write(tabSeparator);
 
                     // Amber Warning Lamp
                     if (lampType == LampType.AmberWarningLamp)
@@ -286,8 +286,8 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     this.streamData.WriteLine();
                     this.streamData.WriteLine();
                     this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FrDevice));
-                    this.streamData.Write(tabSeperator);
-                    this.streamData.Write(tabSeperator);                    
+                    this.streamData.Write(tabSeparator);
+                    this.streamData.Write(tabSeparator);                    
 
                     // Device Address
                     if (protocol == NetworkProtocol.J1939)
@@ -301,15 +301,15 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         this.WriteColumnSpace(ResourceKey.FrJ1708MID);
                     }
 
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
                     this.streamData.WriteLine(devices[deviceCount].Address);                    
-                    this.streamData.Write(tabSeperator);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
+                    this.streamData.Write(tabSeparator);
                     
                     // Device Name
                     this.streamData.Write(LocaleManager.GetString(ResourceKey.FrDeviceName));
                     this.WriteColumnSpace(ResourceKey.FrDeviceName);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
 
                     // J1939 devices are named from their address and J1708 devices from their MID
                     // description.
@@ -322,13 +322,13 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         this.streamData.WriteLine(LocaleManager.GetMIDDescription(devices[deviceCount].Address));
                     }
 
-                    this.streamData.Write(tabSeperator);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
+                    this.streamData.Write(tabSeparator);
                     
                     // Make
                     this.streamData.Write(LocaleManager.GetString(ResourceKey.FrMake));
                     this.WriteColumnSpace(ResourceKey.FrMake);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
 
                     // A null make and one that trims to empty both print the unknown-make text.
                     // Model and serial number follow the same rule.
@@ -350,13 +350,13 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FvUnknownMake));
                     }
 
-                    this.streamData.Write(tabSeperator);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
+                    this.streamData.Write(tabSeparator);
 
                     // Model
                     this.streamData.Write(LocaleManager.GetString(ResourceKey.FrModel));
                     this.WriteColumnSpace(ResourceKey.FrModel);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
 
                     if (devices[deviceCount].Model != null)
                     {
@@ -376,13 +376,13 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FvUnknownModel));
                     }
 
-                    this.streamData.Write(tabSeperator);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
+                    this.streamData.Write(tabSeparator);
 
                     // Serialnumber
                     this.streamData.Write(LocaleManager.GetString(ResourceKey.FrSerialNo));
                     this.WriteColumnSpace(ResourceKey.FrSerialNo);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
 
                     if (devices[deviceCount].SerialNumber != null)
                     {
@@ -409,8 +409,8 @@ namespace Torlalor.FaultViewer.FaultApplicationController
 
                     // Faults
                     this.streamData.WriteLine(LocaleManager.GetString(ResourceKey.FrFaultsLabel1));
-                    this.streamData.Write(tabSeperator);
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
+                    this.streamData.Write(tabSeparator);
                     
                     // Number of faults.
                     if (faults.Count > 0)
@@ -418,7 +418,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                         // This line has no line ending of its own; the WriteLine after the if/else
                         // ends it. In the no-faults branch the same call adds a blank line.
                         this.streamData.Write(faults.Count.ToString(CultureInfo.CurrentCulture) + blankSpace + LocaleManager.GetString(ResourceKey.FvFaults));
-                        this.streamData.Write(tabSeperator);
+                        this.streamData.Write(tabSeparator);
                         this.streamData.Write(faults.ActiveFaults.Length.ToString(CultureInfo.CurrentCulture) + blankSpace + LocaleManager.GetString(ResourceKey.FrActive));
                     }
                     else
@@ -593,25 +593,25 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                 // SPN
                 if (protocol == NetworkProtocol.J1939)
                 {
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
                     this.streamData.Write(LocaleManager.GetString(ResourceKey.FrSpn));
                 }
 
                 // PID and SID
                 else if (protocol == NetworkProtocol.J1708)
                 {
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
                     this.streamData.Write(LocaleManager.GetString(ResourceKey.FrPid));
-                    this.streamData.Write(tabSeperator);
+                    this.streamData.Write(tabSeparator);
                     this.streamData.Write(LocaleManager.GetString(ResourceKey.FrSid));
                 }
 
                 // FMI, Count and Description.
-                this.streamData.Write(tabSeperator);
+                this.streamData.Write(tabSeparator);
                 this.streamData.Write(LocaleManager.GetString(ResourceKey.FrFmi));
-                this.streamData.Write(tabSeperator);
+                this.streamData.Write(tabSeparator);
                 this.streamData.Write(LocaleManager.GetString(ResourceKey.FrCount));
-                this.streamData.Write(tabSeperator);
+                this.streamData.Write(tabSeparator);
 
                 if (protocol == NetworkProtocol.J1939)
                 {
@@ -631,7 +631,7 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     // Each fault row starts with a line break, and a WriteLine follows it, so rows
                     // are separated by a blank line.
                     faultInfo.AppendLine();
-                    faultInfo.Append(tabSeperator);
+                    faultInfo.Append(tabSeparator);
 
                     // J1939 Protocol.
                     if (protocol == NetworkProtocol.J1939)
@@ -748,56 +748,55 @@ namespace Torlalor.FaultViewer.FaultApplicationController
                     }
 
                     // The Description could be more than 80 bits. If the description length is more then we should wrap the text to next line.
-                    string decription = faultDescription;
                     int wrapLength = fileWidth - startIndex;
                     // A description shorter than the space left goes on the same line unchanged.
                     // One of exactly wrapLength characters takes the wrapping path.
-                    if (decription.Length < wrapLength)
+                    if (faultDescription.Length < wrapLength)
                     {
-                        faultInfo.Append(decription);
+                        faultInfo.Append(faultDescription);
                     }
                     else
                     {
                         string whiteSpace = " ";
                         string temp = string.Empty;
                         char[] whiteSpaceSep = whiteSpace.ToCharArray();
-                        string[] discriptionWords = decription.Split(whiteSpaceSep);
+                        string[] descriptionWords = faultDescription.Split(whiteSpaceSep);
                         uint index = 0;
-                        while (index < discriptionWords.Length)
+                        while (index < descriptionWords.Length)
                         {
-                            int descripitonCount = 0;
+                            int descriptionCount = 0;
                             temp = string.Empty;
-                            while ((index < discriptionWords.Length) && ((descripitonCount + discriptionWords[index].Length) <= wrapLength))
+                            while ((index < descriptionWords.Length) && ((descriptionCount + descriptionWords[index].Length) <= wrapLength))
                             {
-                                temp = temp + discriptionWords[index];
-                                descripitonCount = descripitonCount + discriptionWords[index].Length;
+                                temp = temp + descriptionWords[index];
+                                descriptionCount = descriptionCount + descriptionWords[index].Length;
                                 // No space is added after a word that fills the line exactly, so
                                 // the line does not exceed wrapLength.
-                                if (descripitonCount != wrapLength)
+                                if (descriptionCount != wrapLength)
                                 {
                                     temp = temp + " ";
-                                    descripitonCount++;
+                                    descriptionCount++;
                                 }
 
                                 index++;
                             }
 
                             // A word longer than a whole line goes on a line of its own.
-                            if (descripitonCount == 0 && index < discriptionWords.Length)
+                            if (descriptionCount == 0 && index < descriptionWords.Length)
                             {
-                                temp = discriptionWords[index];
-                                descripitonCount = temp.Length;
+                                temp = descriptionWords[index];
+                                descriptionCount = temp.Length;
                                 index++;
                             }
 
                             // Every wrapped line is padded with spaces out to wrapLength.
-                            for (int count = 0; count < wrapLength - descripitonCount; count++)
+                            for (int count = 0; count < wrapLength - descriptionCount; count++)
                             {
                                 temp = temp + " ";
                             }
 
                             faultInfo.Append(temp);
-                            if (index < discriptionWords.Length)
+                            if (index < descriptionWords.Length)
                             {
                                 faultInfo.AppendLine();
                                 // Continuation lines are indented by startIndex - 2 spaces, which

@@ -12,15 +12,15 @@ namespace NativeLayouts
 	internal struct NativeValue
 	{
 		[SpecialName]
-		public unsafe static void CopyValue(NativeValue* A_0, NativeValue* A_1)
+		public unsafe static void CopyValue(NativeValue* destination, NativeValue* source)
 		{
-			Module1.le(A_0, A_1);
+			Module1.le(destination, source);
 		}
 
 		[SpecialName]
-		public unsafe static void ReleaseValue(NativeValue* A_0)
+		public unsafe static void ReleaseValue(NativeValue* value)
 		{
-			Module1.lf(A_0);
+			Module1.lf(value);
 		}
 	}
 }

@@ -12,15 +12,15 @@ namespace pcl_os
 	internal struct PCLString
 	{
 		[SpecialName]
-		public unsafe static void CopyString(PCLString* A_0, PCLString* A_1)
+		public unsafe static void CopyString(PCLString* destination, PCLString* source)
 		{
-			Module1.ky(A_0, A_1);
+			Module1.ky(destination, source);
 		}
 
 		[SpecialName]
-		public unsafe static void ReleaseString(PCLString* A_0)
+		public unsafe static void ReleaseString(PCLString* value)
 		{
-			Module1.la(A_0);
+			Module1.la(value);
 		}
 	}
 }

@@ -38,17 +38,22 @@ namespace Torlalor.FaultViewer.FaultPrinting
         private void PrintPage(object sender, PrintPageEventArgs e)
         {
             // The page bounds are in hundredths of an inch, as the print graphics draws on Windows;
-            // Mono's print graphics draws in points whatever its PageUnit says.
-            float scale = Type.GetType("Mono.Runtime") != null ? 0.72F : 1F;
-            float left = e.MarginBounds.Left * scale, top = e.MarginBounds.Top * scale;
-            float bottom = e.MarginBounds.Bottom * scale, lineHeight = font.GetHeight(e.Graphics);
-            string line = null;
-            while (top + lineHeight <= bottom && (line = reader.ReadLine()) != null)
+            // Mono's print graphics draws in points whatever its PageUnit says, so there the bounds are
+            // scaled and the font's points are given as units of that graphics.
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            float scale = mono ? 0.72F : 1F;
+            using (Font pageFont = new Font(font.FontFamily, font.SizeInPoints, font.Style, mono ? GraphicsUnit.Pixel : font.Unit))
             {
-                e.Graphics.DrawString(line, font, Brushes.Black, left, top);
-                top += lineHeight;
+                float left = e.MarginBounds.Left * scale, top = e.MarginBounds.Top * scale;
+                float bottom = e.MarginBounds.Bottom * scale, lineHeight = pageFont.GetHeight(e.Graphics);
+                string line = null;
+                while (top + lineHeight <= bottom && (line = reader.ReadLine()) != null)
+                {
+                    e.Graphics.DrawString(line, pageFont, Brushes.Black, left, top);
+                    top += lineHeight;
+                }
+                e.HasMorePages = line != null && reader.Peek() != -1;
             }
-            e.HasMorePages = line != null && reader.Peek() != -1;
         }
 
         public void Dispose()
